@@ -1,0 +1,961 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media.Imaging;
+
+using CalculMental.Classe;
+using CalculMental.Fenetre;
+using CalculMental.Custom_Object;
+
+using System.IO;
+
+using System.Xml.Linq;
+
+namespace CalculMental
+{
+    /// <summary>
+    /// Logique d'interaction pour MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        TVICalMen Selected;
+        TVICalMen RenameOne;
+
+        public UserSettings Settings;
+
+       
+        public String Version = "1.0";
+        public int Year = 2018;
+
+        public Boolean isCopying = false;
+
+        Boolean EscapeRename = false;
+
+        Boolean FirstSelection = true;
+
+
+        private string[] ImageNames = new string[] {   "pack://application:,,,/Images/Icone_20X/Icone-11_20X.png",
+                                                        "pack://application:,,,/Images/Icone_20X/Icone-02_20X.png",
+                                                        "pack://application:,,,/Images/Icone_20X/Icone-13_20X.png",
+                                                        "pack://application:,,,/Images/Icone_20X/Icone-01_20X.png",
+                                                        "pack://application:,,,/Images/Icone_20X/Icone-14_20X.png",
+                                                        "pack://application:,,,/Images/Icone_20X/Icone-15_20X.png",
+                                                        "pack://application:,,,/Images/Icone_20X/Icone-16_20X.png"}; 
+
+        #region Constructeur
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+        #endregion
+
+        #region Load Methode
+
+        #region MenuDeroulant
+        /// <summary>
+        /// The setting is only asked once. Cancel leaves CheckForUpdate unchanged, but FirstOpen is
+        /// still cleared and saved, so the question is not asked again.
+        /// </summary>
+        private void FirstOpen()
+        {
+            switch (MessageBox.Show("Voulez-vous activer les mises a jours automatiques?", "Mise a jour", MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.Yes))
+            {
+                case MessageBoxResult.Yes:
+                    Settings.CheckForUpdate = true;
+                    break;
+                case MessageBoxResult.No:
+                    Settings.CheckForUpdate = false;
+                    break;
+                case MessageBoxResult.Cancel:
+                    break;
+                default:
+                    break;
+            }
+            Settings.FirstOpen = false;
+            Settings.Save();
+        }
+
+        private void CheckUpadte()
+        {
+            string url = "https://updates.example/Calcul_Mental/Note%20Mise%20A%20Jour.txt";
+
+            System.Net.WebClient client = new System.Net.WebClient();
+            string DlPage;
+            try
+            {
+                System.IO.Stream ststrems = client.OpenRead(url);
+                StreamReader reader = new StreamReader(ststrems);
+                DlPage = reader.ReadToEnd();
+                
+            }
+            catch
+            {
+                return;
+            }
+
+            // The first line of the page is skipped; the version is read from the second line,
+            // taken after its first 'V' and up to the next space, so for "Version V1.2 (..." it
+            // gives "1.2".
+            string[] structPage = DlPage.Split(new char[] { '\n' });
+            
+            string NewVersion = "";
+
+            string txt = structPage[1].Split(new char[] { 'V' })[1];
+
+            int i = 0;
+            // The loop needs a space after the version; without one it runs past the end of the
+            // text and throws.
+            while (txt[i] != ' ')
+            {
+                NewVersion += txt[i].ToString();
+                i++;
+            }
+
+            Console.WriteLine(NewVersion);
+
+            if(CheckUpdateVersion(NewVersion))
+            {
+
+                switch (MessageBox.Show("Une nouvelle version est disponible voulez-vous la télécharger?", "Mise a jour", MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.Yes))
+                {
+                    case MessageBoxResult.Yes:
+                        System.Diagnostics.Process.Start("https://updates.example/Calcul_Mental/archive/master.zip");
+                        break;
+                    case MessageBoxResult.No:
+                        break;
+                    case MessageBoxResult.Cancel:
+                        break;
+                    default:
+                        break;
+                }
+            }
+            else
+            {
+                Console.WriteLine("No Update");
+            }
+
+        }
+
+        /// <summary>
+        /// Compares dotted versions part by part as integers, returning true only when NewV is
+        /// strictly newer than Version: "1.10" beats "1.9", and "1.0.1" beats "1.0" because it has
+        /// an extra part.
+        /// </summary>
+        private bool CheckUpdateVersion(string NewV)
+        {
+            string[] sNewV = NewV.Split(new char[] { '.' });
+            string[] sActV = Version.Split(new char[] { '.' });
+
+            for (int i = 0; i < sNewV.Length; i++)
+            {
+                if(i >= sActV.Length)
+                {
+                    return true;
+                }
+
+                // Each part must parse as an integer, otherwise int.Parse throws.
+                if(int.Parse(sNewV[i]) >  int.Parse(sActV[i]))
+                {
+                    return true;
+                }
+
+                if (int.Parse(sNewV[i]) < int.Parse(sActV[i]))
+                {
+                    return false;
+                }
+            }
+
+            // Equal versions, or a NewV that is a shorter prefix of Version, count as not newer.
+            return false;
+        }
+
+        /// <summary>
+        /// Euclid's algorithm for the greatest common divisor: PGCD(12, 8) takes remainder 4, then
+        /// PGCD(8, 4) returns 4. A zero diviseur throws DivideByZeroException.
+        /// </summary>
+        private int PGCD(int dividende, int diviseur)
+        {
+            int reste = dividende % diviseur;
+
+            if (reste == 0)
+                return diviseur;
+            else
+                return PGCD(diviseur, reste);
+        }
+
+        #endregion
+
+        
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            // The list is rebuilt before Settings is created, so tree building must not read
+            // Settings.
+            XML_Data.FirstLaunch = false;
+
+            RecreateCMList();
+
+            Settings = new UserSettings();
+
+            Settings.Reload();
+
+            // AppOpen makes the first-run prompt and the update check happen once per process,
+            // even when this window is created again after returning from Parametre_CM.
+            if(!XML_Data.AppOpen)
+            {
+                //Chargement de l'application
+                if(Settings.FirstOpen)
+                {
+                    FirstOpen();
+                }
+
+                if(Settings.CheckForUpdate)
+                {
+                    CheckUpadte();
+                }
+
+                XML_Data.AppOpen = true;
+            }
+            
+            // A placeholder ErrorCM with an empty message clears the detail panel and hides its
+            // buttons until something is selected.
+            ReloadInfo(new TVICalMen() { CalculMental = new ErrorCM() { message = "" } });
+        }
+
+        private void RecreateCMList()
+        {
+            Arborescence.Items.Clear();
+
+            Arborescence.ContextMenu = CreateContextMenu(FolderType.Folder);
+
+            Arborescence.PATH = "Fichier Data/";
+
+            AddTreeNode("Fichier Data/", Arborescence);
+
+        }
+
+        /// <summary>
+        /// Recursively adds one node per subfolder of path under parent. A folder holding
+        /// Config.xml is an exercise set, one holding TypeInfo.xml gets its saved type and open
+        /// state, and any other folder is a plain Folder.
+        /// </summary>
+        private void AddTreeNode(string path, TreeViewItem parent)
+        {
+            //Get All SubDirectory
+            var folder = Directory.GetDirectories(path);
+
+            // parentType and open are declared outside the loop, so a sibling without TypeInfo.xml
+            // inherits the values read for an earlier sibling.
+            FolderType parentType = FolderType.Folder;
+            bool open = false;
+
+            foreach (var folders in folder)
+            {
+
+                Console.WriteLine(folders);
+
+                TVICalMen newone = new TVICalMen();
+                FolderType type;
+
+                if (File.Exists(Path.Combine(folders, "Config.xml")))
+                {
+                    //Directory Is A CalculMental
+                    LoadCM(folders, newone, out type);
+                }
+                else if (File.Exists(Path.Combine(folders, "TypeInfo.xml")))
+                {
+                    XDocument doc = XDocument.Load(Path.Combine(folders, "TypeInfo.xml"));
+                    XElement info = doc.Element("Information");
+
+                    type = (FolderType)int.Parse(info.Attribute("Type").Value);
+                    parentType = (FolderType)int.Parse(info.Attribute("Parent").Value);
+                    open = bool.Parse(info.Attribute("Open").Value);
+                }
+                else
+                {
+                    type = FolderType.Folder;
+                }
+
+               
+                //Add an Icon And the Name
+                StackPanel pan = new StackPanel() { Orientation = Orientation.Horizontal };
+
+                ////For Changing The Icon
+                Image img = new Image();
+                img.Height = 20;
+                // The FolderType value is used as an index into ImageNames, so every value it can
+                // take must be below 7.
+                img.Source = new BitmapImage(new Uri(ImageNames[(int)type]));
+                pan.Children.Add(img);
+
+                //For Changing The Text
+                TextBlock txt = new TextBlock() { Text = Path.GetFileName(folders) };
+                pan.Children.Add(txt);
+
+
+                newone.Header = pan;
+                newone.ContextMenu = CreateContextMenu(type);
+                newone.PATH = folders;
+
+                newone.Type = type;
+                newone.ParentType = parentType;
+                newone.IsExpanded = open;
+
+                newone.Expanded += TreeExpand;
+                newone.Collapsed += TreeExpand;
+
+                newone.MouseRightButtonUp += TVI_MouseRightButtonUp;
+                newone.MouseRightButtonDown += TVI_MouseRightButtonDown;
+
+                // Exercise-set folders are leaves; their files are not listed as children.
+                switch (type)
+                {
+                    case FolderType.CM:
+                    case FolderType.CMCorrection:
+                    case FolderType.CMError:
+                        break;
+                    default:
+                        AddTreeNode(folders, newone);
+                        break;
+                }
+
+      
+
+                parent.Items.Add(newone);
+            }
+
+        }
+
+
+        /// <summary>
+        /// Every node gets the same menu; only "Nouveau" is disabled on exercise-set types, so
+        /// nothing can be created inside a set.
+        /// </summary>
+        private ContextMenu CreateContextMenu(FolderType type)
+        {
+            ContextMenu cMenu = new ContextMenu();
+
+            //New
+            MenuItem menuNew = new MenuItem();
+
+
+            menuNew.Click += MenuNew_Click;
+            menuNew.Header = "Nouveau";
+
+            Image img = new Image();
+            img.Height = 20;
+            img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Icone_20X/Icone-17_20X.png"));
+            menuNew.Icon = img;
+
+            switch (type)
+            {           
+                case FolderType.CM:
+                case FolderType.CMCorrection:
+                case FolderType.CMCorrectionError:
+                case FolderType.CMError:
+                    menuNew.IsEnabled = false;
+                    break;
+                default:
+                    break;
+            }
+
+            cMenu.Items.Add(menuNew);
+
+            //Rename
+            menuNew = new MenuItem();
+
+
+            menuNew.Click += MenuRenamme_Click;
+            menuNew.Header = "Renommer";
+
+            img = new Image();
+            img.Height = 20;
+            img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Icone_20X/Icone-18_20X.png"));
+            menuNew.Icon = img;
+
+
+            cMenu.Items.Add(menuNew);
+
+            //Delete
+            menuNew = new MenuItem();
+
+
+            menuNew.Click += MenuDelete_Click;
+            menuNew.Header = "Supprimer";
+
+            img = new Image();
+            img.Height = 20;
+            img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Icone_20X/Icone-10_20X.png"));
+            menuNew.Icon = img;
+
+            cMenu.Items.Add(menuNew);
+
+            //Duplicate
+            menuNew = new MenuItem();
+
+
+            menuNew.Click += MenuDuplicate_Click;
+            menuNew.Header = "Dupliquer";
+
+            img = new Image();
+            img.Height = 20;
+            img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Icone_20X/Icone-19_20X.png"));
+            menuNew.Icon = img;
+
+            cMenu.Items.Add(menuNew);
+
+
+
+            Separator sep = new Separator();
+
+            cMenu.Items.Add(sep);
+
+            //Copy
+
+            menuNew = new MenuItem();
+
+
+            menuNew.Click += MenuCopy_Click;
+            menuNew.Header = "Copier";
+
+            img = new Image();
+            img.Height = 20;
+            img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Icone_20X/Icone-21_20X.png"));
+            menuNew.Icon = img;
+
+            cMenu.Items.Add(menuNew);
+
+            //Cut
+
+            menuNew = new MenuItem();
+
+
+            menuNew.Click += MenuCut_Click;
+            menuNew.Header = "Couper";
+
+            img = new Image();
+            img.Height = 20;
+            img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Icone_20X/Icone-20_20X.png"));
+            menuNew.Icon = img;
+
+            cMenu.Items.Add(menuNew);
+
+            //Paste
+
+            menuNew = new MenuItem();
+
+
+            menuNew.Click += MenuPaste_Click;
+            menuNew.Header = "Coller";
+
+            img = new Image();
+            img.Height = 20;
+            img.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Icone_20X/Icone-22_20X.png"));
+            menuNew.Icon = img;
+
+            cMenu.Items.Add(menuNew);
+
+
+
+            return cMenu;
+        }
+
+        /// <summary>
+        /// type ends as CM, CMCorrection, or CMError if either XML file fails to load. A failed set
+        /// gets an ErrorCM whose message appears in place of its title.
+        /// </summary>
+        private void LoadCM(string name, TVICalMen newone, out FolderType type)
+        {
+            type = FolderType.CM;
+
+            //Load of CM
+            XDocument doc = XDocument.Load(Path.Combine(name, "Config.xml"));
+            XElement dataCM = doc.Element("DATA");
+
+            
+            CM cm = new CM();
+            try
+            {
+                cm = CM.LoadXElement(dataCM);
+            }
+            catch (Exception)
+            {
+                type = FolderType.CMError;
+               
+                ErrorCM cmError = new ErrorCM() { message = "Problème avec le fichier Config.xml" };
+                XML_Data.CMDataError.Add(cmError);
+             
+                newone.CalculMental = cmError;
+                return;
+            }
+
+
+            //Load of Questions
+            try
+            {
+                doc = XDocument.Load(Path.Combine(name, "Data.xml"));
+                
+                cm.LoadQuestionsXElement(doc.Element("Questions"));
+
+                // The set is added to CMData before PathInfo is set, so it is in the list even if
+                // a later step throws.
+                XML_Data.CMData.Add(cm);
+
+                cm.PathInfo = name;
+
+                //Link of the Icon and Name
+                newone.CalculMental = cm;
+            }
+            catch(Exception)
+            {
+                type = FolderType.CMError;
+
+                ErrorCM cmError = new ErrorCM() { message = "Problème avec le fichier Data.xml" };
+                XML_Data.CMDataError.Add(cmError);
+
+                newone.CalculMental = cmError;
+                return;
+            }
+
+            if (cm.Correction)
+                type = FolderType.CMCorrection;
+
+
+        }
+               
+        /// <summary>
+        /// Fills the detail panel. Plain folders and broken sets show placeholders and hide the
+        /// Parametre and Diaporama buttons.
+        /// </summary>
+        public void ReloadInfo(TVICalMen item)
+        {
+            String name;
+            String autor;
+            String Question;
+            String Sujet;
+            String Time;
+            String Correction;
+            String Update;
+
+
+            if (item.CalculMental == null)
+            {
+                //Not a CalculMental
+
+                StackPanel p = item.Header as StackPanel;
+
+                name = p.Children.OfType<TextBlock>().First().Text;
+
+                autor = "";
+                Question = "-";
+                Sujet = "-";
+                Time = "-";
+
+                Correction = "";
+                Update = "";
+
+                CM_Parametre.Visibility = Visibility.Collapsed;
+                CM_Diaporama.Visibility = Visibility.Collapsed;
+            }
+            else
+            {
+                if(item.CalculMental is ErrorCM)
+                {
+                    ErrorCM cmError = item.CalculMental as ErrorCM;
+
+                    name = cmError.message;
+
+
+                    autor = "";
+                    Question = "-";
+                    Sujet = "-";
+                    Time = "-";
+
+                    Correction = "";
+                    Update = "";
+
+                    CM_Parametre.Visibility = Visibility.Collapsed;
+                    CM_Diaporama.Visibility = Visibility.Collapsed;
+                }
+                else
+                {
+                    name = item.CalculMental.Nom;
+                    autor = item.CalculMental.Auteur;
+
+                    // NbrQuestion returns -2 for an unknown count and -1 for an automatic one.
+                    if (item.CalculMental.NbrQuestion() == -2)
+                        Question = "Inconnu";
+                    else if (item.CalculMental.NbrQuestion() == -1)
+                        Question = "Nombre de Questions Auto";
+                    else
+                        Question = item.CalculMental.NbrQuestion().ToString() + " Questions";
+
+                    Sujet = item.CalculMental.Sujet.ToString() + " Sujets";
+                    Time = "";
+                    Correction = (item.CalculMental.Correction) ? "Avec Correction" : "Sans Correction";
+                    Update = "Dernière modification le " + item.CalculMental.Update.ToShortDateString();
+
+                    CM_Parametre.Visibility = Visibility.Visible;
+                    CM_Diaporama.Visibility = Visibility.Visible;
+                }
+            }
+
+
+            CM_Title.Text = name;
+            CM_Autor.Text = autor;
+            CM_Question.Text = Question;
+            CM_Sujet.Text = Sujet;
+            CM_Time.Text = Time;
+            CM_Correction.Text = Correction;
+            CM_Update.Text = Update;
+
+        }
+
+        #endregion
+
+        #region Mouse CM
+
+        private void Main_Info_Click(object sender, RoutedEventArgs e)
+        {
+            APropos apropos = new APropos();
+            apropos.Year = Year;
+            apropos.Version = Version;
+
+            apropos.Reassigne();
+            apropos.ShowDialog();
+        }
+
+        private void Main_Parametre_Click(object sender, RoutedEventArgs e)
+        {
+            Options options = new Options(Settings);
+
+            options.ShowDialog();
+        }
+
+        private void CM_Parametre_Click(object sender, RoutedEventArgs e)
+        {
+            TVICalMen test = Test.SelectedItem as TVICalMen;
+            XML_Data.CM_Selected = test.CalculMental;
+            
+            Parametre_CM pCM = new Parametre_CM();
+            // This window becomes the application's main window before Close, so closing here does
+            // not end the application.
+            Application.Current.MainWindow = pCM;
+            Close();
+            pCM.Show();
+        }
+
+        private void CM_Play_Click(object sender, RoutedEventArgs e)
+        {
+            TVICalMen test = Test.SelectedItem as TVICalMen;
+            XML_Data.CM_Selected = test.CalculMental;
+
+            Diaporama diaporama = new Diaporama();
+
+            diaporama.ShowDialog();
+        }
+
+        private void CM_Preview_Click(object sender, RoutedEventArgs e)
+        {
+        }
+
+        #endregion
+
+        #region Interfaces
+        private void Image_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            Ajout_NewCM ajout = new Ajout_NewCM();
+            ajout.ShowDialog();
+
+            if (ajout.Reponse == WindowBackCall.OK)
+            {
+                XML_Data.CreateNewCM(ajout.CM_Name.Text, "Fichier Data/");
+                RecreateCMList();
+            }
+
+        }
+
+
+        private void Main_Folder_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        /// <summary>
+        /// TreeView Event
+        /// </summary>
+        private void TVI_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            FirstSelection = true;
+        }
+
+        /// <summary>
+        /// Only the first right-button release after a press records Selected, and every
+        /// context-menu action runs on that node.
+        /// </summary>
+        private void TVI_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (FirstSelection)
+            {
+                Selected = sender as TVICalMen;
+               
+            }
+
+            FirstSelection = false;
+        }
+
+        private void Arborescence_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            if(Test.SelectedItem is TVICalMen)
+                ReloadInfo(Test.SelectedItem as TVICalMen);
+        }
+
+        /// <summary>
+        /// Called on both expand and collapse, it rewrites TypeInfo.xml so the open state survives
+        /// a restart. It also overwrites any earlier Type and Parent values.
+        /// </summary>
+        private void TreeExpand(object sender, RoutedEventArgs e)
+        {
+            TVICalMen item = sender as TVICalMen;
+            string path = Path.Combine(item.PATH, item.Name);
+
+            XDocument doc = new XDocument();
+            doc.Add(new XElement("Information",
+                new XAttribute("Type", (int)item.Type),
+                new XAttribute("Parent", (int)item.ParentType),
+                new XAttribute("Open", item.IsExpanded)));
+
+            doc.Save(Path.Combine(path, "TypeInfo.xml"));
+        }
+
+        #endregion
+
+
+        #region ContextMenu Event
+        /// <summary>
+        /// Context Event
+        /// </summary>
+        private void MenuNew_Click(object sender, RoutedEventArgs e)
+        {
+            FolderType type;
+
+            // A plain Folder offers the choices of its parent's type, so new children match the
+            // enclosing category.
+            if (Selected.Type == FolderType.Folder)
+                type = Selected.ParentType;
+            else
+                type = Selected.Type;
+
+            Ajout_Node thisWD = new Ajout_Node() { base_Type = type };
+
+            thisWD.InitFolderType();
+
+            thisWD.ShowDialog();
+
+            if(thisWD.mbr == System.Windows.MessageBoxResult.OK)
+            {
+                //Get Path
+                string path = Selected.PATH;
+
+                XML_Data.CreateNewTVI(thisWD.CM_Name.Text, path, thisWD.type, type, false);
+
+
+                // Clearing and rebuilding the children from disk is how the tree is brought up to
+                // date after every change.
+                Selected.Items.Clear();
+                Selected.IsExpanded = true;
+
+                AddTreeNode(Selected.PATH, Selected);
+            }
+
+
+
+        }
+
+        private void MenuRenamme_Click(object sender, RoutedEventArgs e)
+        {
+            StackPanel p = Selected.Header as StackPanel;
+
+            var lb = p.Children.OfType<TextBlock>();
+
+            lb.First().Visibility = Visibility.Collapsed;
+
+            // The header TextBlock is hidden and a TextBox is added in its place; rebuilding the
+            // parent later removes the TextBox.
+            TextBox tb = new TextBox() { Text = lb.First().Text, MinWidth = 200 };
+
+            tb.LostFocus += Tb_LostFocus;
+            tb.KeyDown += Tb_KeyDown;
+            tb.Focus();
+
+            p.Children.Add(tb);
+
+            EscapeRename = false;
+            RenameOne = Selected;
+        }
+
+        private void Tb_KeyDown(object sender, KeyEventArgs e)
+        {
+            if(e.Key == Key.Return)
+            {
+                CheckRenameValue();
+            }
+            else if(e.Key == Key.Escape)
+            {
+
+
+                // The flag is set before the rebuild, so the LostFocus raised when the TextBox is
+                // removed does not rename.
+                EscapeRename = true;
+
+                TVICalMen parent = RenameOne.Parent as TVICalMen;
+
+
+                parent.Items.Clear();
+                parent.IsExpanded = true;
+
+                AddTreeNode(parent.PATH, parent);
+
+            }
+        }
+
+        private void Tb_LostFocus(object sender, RoutedEventArgs e)
+        {
+            CheckRenameValue();
+        }
+
+        /// <summary>
+        /// Enter and LostFocus can both call this; the flag set at the end makes only the first
+        /// call act.
+        /// </summary>
+        private void CheckRenameValue()
+        {
+            if (EscapeRename)
+                return;
+
+     
+            
+            TVICalMen parent = RenameOne.Parent as TVICalMen;
+            StackPanel p = RenameOne.Header as StackPanel;
+
+            var tb = p.Children.OfType<TextBox>().First();
+            string newPath = Path.Combine(parent.PATH, tb.Text);
+
+            if (!Directory.Exists(newPath))
+            {
+                //Rename and Replace
+                Directory.Move(RenameOne.PATH, newPath);
+               
+                // This relies on the exercise-set values of FolderType coming after the folder
+                // values. Set types also store the new name in their own XML.
+                if(RenameOne.Type >= FolderType.CM)
+                {
+                    //CalculMental
+                    RenameOne.CalculMental.Nom = tb.Text;
+                    RenameOne.CalculMental.NameChanged = true;
+
+                    XML_Data.SaveCM(RenameOne.CalculMental);
+
+                }
+
+                parent.Items.Clear();
+                parent.IsExpanded = true;
+                AddTreeNode(parent.PATH, parent);
+            }
+            else
+            {
+                
+                MessageBoxResult mbr = MessageBox.Show("Le nom de Fichier est déjà utilisé.", "Error", MessageBoxButton.OKCancel, MessageBoxImage.Stop);
+
+                if (mbr == MessageBoxResult.OK)
+                {
+                    // The flag is still set to true below even after this, so a later Enter or
+                    // LostFocus no longer renames.
+                    tb.Focus();
+                }
+                else
+                {
+                    //Reload
+                    parent.Items.Clear();
+                    parent.IsExpanded = true;
+                    AddTreeNode(parent.PATH, parent);
+
+                }
+            }
+
+            EscapeRename = true;
+
+        }
+
+        private void MenuDelete_Click(object sender, RoutedEventArgs e)
+        {
+            MessageBoxResult mbr = MessageBox.Show("Etes vous sûr de vouloir supprimer le dossier selectionné ?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Warning);
+
+            if (mbr == MessageBoxResult.Yes)
+            {
+                Directory.Delete(Selected.PATH, true);
+
+                TVICalMen parent = Selected.Parent as TVICalMen;
+
+
+                parent.Items.Clear();
+                parent.IsExpanded = true;
+
+                AddTreeNode(parent.PATH, parent);
+            }
+
+
+        }
+
+        private void MenuDuplicate_Click(object sender, RoutedEventArgs e)
+        {
+            // Removes a trailing " (n)", so duplicating "Set (2)" looks for a free "Set (1)", "Set
+            // (2)" and so on, instead of building "Set (2) (1)".
+            Regex rgx = new Regex(@"(\s\(\d+\))$");
+
+            Console.WriteLine(Selected.PATH);
+            
+            string Path1 = rgx.Replace(Selected.PATH, "");
+
+            Console.WriteLine(Path1);
+
+            string Name1 = rgx.Replace(Selected.Nom(), "");
+            TVICalMen parent = Selected.Parent as TVICalMen;
+
+            int i = 1;
+
+            while (Directory.Exists(Path1 + " (" + i.ToString() + ")"))
+                i++;
+
+            // A new node of the same type is created under the same parent using the first free
+            // number.
+            XML_Data.CreateNewTVI(Name1 + " (" + i.ToString() + ")", parent.PATH, Selected.Type, Selected.ParentType, false);
+            
+            parent.Items.Clear();
+            parent.IsExpanded = true;
+
+            AddTreeNode(parent.PATH, parent);
+
+        }
+
+        private void MenuCopy_Click(object sender, RoutedEventArgs e)
+        {      
+            
+        }
+
+        private void MenuCut_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void MenuPaste_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+
+        #endregion
+    }
+}
