@@ -232,6 +232,8 @@ namespace CalculMental
 
             Arborescence.PATH = "Fichier Data/";
 
+            // Au premier lancement le dossier n'existe pas encore.
+            Directory.CreateDirectory("Fichier Data/");
             AddTreeNode("Fichier Data/", Arborescence);
 
         }

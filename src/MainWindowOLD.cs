@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using CalculMental.Classe;
-using Custom_Object;
+using CalculMental.Custom_Object;
 
 namespace CalculMental
 {

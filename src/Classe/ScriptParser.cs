@@ -1,5 +1,4 @@
 using CalculMental.Classe;
-using CalculMental.Classe.Personalisation;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -11,7 +11,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using CalculMental.Classe;
-using Custom_Object;
+using CalculMental.Custom_Object;
 
 namespace CalculMental.Fenetre
 {
