@@ -207,7 +207,7 @@ namespace CalculMental.Classe
             try {
                 // The empty-message exception signals that neither attribute exists and is
                 // translated in the catch. Having only FormuleCorrection, or both, sets Correction
-                // to Formule, which is the field the generator tests.
+                // to Formule, the field the generator tests for the correction part.
                 if (!Regex.IsMatch(script, @"FormuleCorrection=""(.*?)""") && Q_t == QuestionType.Formule) throw new Exception("");
                 if (Regex.IsMatch(script, @"FormuleCorrection=""(.*?)""")) { F_c = Regex.Match(script, @"FormuleCorrection=""(.*?)""").Groups[1].Value; Q_t = QuestionType.Formule; }
             }
@@ -479,23 +479,18 @@ namespace CalculMental.Classe
             string EnoncerQuestion = "";
             bool GenerationActiv = true;
             int cptWhile = 0;
-            List<ScriptNode> Nodes = new List<ScriptNode>();
-            //Nous clonons la list de ScriptNode avant de le traiter
-            //On vas traité la list pour chaque BC demandé
-            foreach (ScriptNode sn in NodeList) Nodes.Add((ScriptNode)sn.Clone());
 
             //On reset les variables crée
             Variables.Clear();
             Variables.Add("QuestionID", index.ToString());
 
             //Pour chaque ScriptNode dans la list on écrit une partie de la question
-            //On a pas utilisé de foreach ni un for car on veux cloner une fois pour toute les nodes
-            //Cela nous as éviter de cloner à chaque tours de boucle la base
-            //Sinon nous n'aurions pas pu modifié les variables sinon
-            //Nous avons besoin de modifier les variables à chaque bases généré
-            for(int i = 0;i < Nodes.Count; i++)
+            //On a pas utilisé de foreach car un While revient en arrière dans la list
+            //Chaque passage travaille sur un clone de la node : les variables y sont remplacées
+            //par leur valeur du moment, sans toucher à NodeList
+            for(int i = 0;i < NodeList.Count; i++)
             {
-                ScriptNode node = Nodes[i]; 
+                ScriptNode node = (ScriptNode)NodeList[i].Clone(); 
 
                 //Si on est en présence d'un if on controle si l'on doit generer le code
                 if (node.Type == NodeType.If)
@@ -621,8 +616,7 @@ namespace CalculMental.Classe
                     catch(Exception e)
                     {
                         Console.WriteLine(e.Message);
-                        // NodeList and Nodes share indices because Nodes is a clone list of the
-                        // same order. This reports the raw condition next to the one after
+                        // This reports the raw condition of NodeList next to the one after
                         // variable substitution.
                         throw new Exception("Problème de condition avec un IF " + NodeList[i].Condition + " Evaluate :"+ node.Condition);
                     }
@@ -650,9 +644,10 @@ namespace CalculMental.Classe
                 //La balise Image include du formatage et des controles difference entre la question et la correction
                 else if (node.Type == NodeType.Image)
                 {
-                    // On these content nodes, Correction marks whether the node applies. The later
-                    // node of the same kind overwrites BC, so the last active content tag wins.
-                    if (node.Correction == QuestionType.Image)
+                    // On these content nodes, Question marks the question part and Correction the
+                    // correction part. The later node of the same kind overwrites BC, so the last
+                    // active content tag wins.
+                    if (node.Question == QuestionType.Image)
                     {
                         // Image files are looked up under Path_CM + "/Image/" + name. A missing
                         // file aborts the whole generation instead of skipping the node.
@@ -684,7 +679,7 @@ namespace CalculMental.Classe
                 //La balise Formule sert à afficher un formule mathématique Latex test
                 else if (node.Type == NodeType.Formule)
                 {
-                    if (node.Correction == QuestionType.Formule)
+                    if (node.Question == QuestionType.Formule)
                     {
                         BC = new FormuleFixe() { Texte_Question = EnoncerQuestion, Latex_Content = node.Formule, Sujet = 1 };
                     }
@@ -696,7 +691,7 @@ namespace CalculMental.Classe
                 //La balise Texte sert à afficher un text
                 else if (node.Type == NodeType.Texte)
                 {
-                    if (node.Correction == QuestionType.Texte)
+                    if (node.Question == QuestionType.Texte)
                     {
                         BC = new TexteFixe() { Texte_Question = EnoncerQuestion, Texte = node.TexteQuestion, Sujet = 1 };   
                     }

@@ -482,7 +482,7 @@ namespace CalculMental.Fenetre
             {
                 // ScriptParser is static. The CM path has to be set before parsing so the script
                 // can resolve its files.
-                ScriptParser.Path_CM = cm.Path_Base;
+                ScriptParser.Path_CM = cm.PathInfo;
                 ScriptParser.TryParseCMScript(script, false);
 
                 // When the time or the question count is automatic, building the slides is
