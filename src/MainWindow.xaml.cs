@@ -23,6 +23,7 @@ namespace CalculMental
     {
         TVICalMen Selected;
         TVICalMen RenameOne;
+        TVICalMen Copied;
 
         public UserSettings Settings;
 
@@ -506,6 +507,9 @@ namespace CalculMental
                 XML_Data.CMData.Add(cm);
 
                 cm.PathInfo = name;
+                // The set lives where it is found, even after its folder or a parent folder was
+                // renamed, moved or pasted.
+                cm.Path_Base = Path.GetDirectoryName(name);
 
                 //Link of the Icon and Name
                 newone.CalculMental = cm;
@@ -682,7 +686,7 @@ namespace CalculMental
 
         private void Main_Folder_Click(object sender, RoutedEventArgs e)
         {
-
+            System.Diagnostics.Process.Start(Path.GetFullPath("Fichier Data/"));
         }
 
         /// <summary>
@@ -847,11 +851,9 @@ namespace CalculMental
 
             if (!Directory.Exists(newPath))
             {
-                //Rename and Replace
-                Directory.Move(RenameOne.PATH, newPath);
-               
                 // This relies on the exercise-set values of FolderType coming after the folder
-                // values. Set types also store the new name in their own XML.
+                // values. Set types also store the new name in their own XML, and SaveCM moves
+                // their folder from PathInfo to Path_Base + Nom.
                 if(RenameOne.Type >= FolderType.CM)
                 {
                     //CalculMental
@@ -860,6 +862,11 @@ namespace CalculMental
 
                     XML_Data.SaveCM(RenameOne.CalculMental);
 
+                }
+                else
+                {
+                    //Rename and Replace
+                    Directory.Move(RenameOne.PATH, newPath);
                 }
 
                 parent.Items.Clear();
@@ -944,17 +951,59 @@ namespace CalculMental
 
         private void MenuCopy_Click(object sender, RoutedEventArgs e)
         {      
-            
+            Copied = Selected;
+            isCopying = true;
         }
 
         private void MenuCut_Click(object sender, RoutedEventArgs e)
         {
-
+            Copied = Selected;
+            isCopying = false;
         }
 
+        /// <summary>
+        /// Copies, or moves after Couper, the remembered node's folder with all its files into the
+        /// folder node right-clicked. Nothing is pasted inside an exercise set.
+        /// </summary>
         private void MenuPaste_Click(object sender, RoutedEventArgs e)
         {
+            if (Copied == null || Selected.Type >= FolderType.CM)
+                return;
 
+            string newPath = Path.Combine(Selected.PATH, Copied.Nom());
+
+            if (Directory.Exists(newPath))
+            {
+                MessageBox.Show("Le nom de Fichier est déjà utilisé.", "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
+                return;
+            }
+
+            if (isCopying)
+                CopyDirectory(Copied.PATH, newPath);
+            else
+            {
+                // A cut node is moved once; its old place disappears from the tree.
+                Directory.Move(Copied.PATH, newPath);
+                Copied = null;
+            }
+
+            RecreateCMList();
+        }
+
+        /// <summary>
+        /// Every folder and file is listed before the copy starts, so a folder pasted inside itself
+        /// is copied once.
+        /// </summary>
+        private static void CopyDirectory(string source, string destination)
+        {
+            string[] folders = Directory.GetDirectories(source, "*", SearchOption.AllDirectories);
+            string[] files = Directory.GetFiles(source, "*", SearchOption.AllDirectories);
+
+            Directory.CreateDirectory(destination);
+            foreach (string folder in folders)
+                Directory.CreateDirectory(destination + folder.Substring(source.Length));
+            foreach (string file in files)
+                File.Copy(file, destination + file.Substring(source.Length));
         }
 
 

@@ -365,8 +365,8 @@ namespace CalculMental.Classe
         }
 
         /// <summary>
-        /// Scale is parsed with the current culture, so it reads back correctly only in a culture
-        /// that uses the same decimal separator it was written with.
+        /// Scale is read back in the XML number format it was written with, whatever the current
+        /// culture.
         /// </summary>
         public static FormuleFixe LoadXElement_Second(XElement data)
         {
@@ -375,7 +375,7 @@ namespace CalculMental.Classe
             formuleFixe.Texte_Question = data.Attribute("Texte").Value;
             formuleFixe.Latex_Content = data.Attribute("Latex").Value;
             formuleFixe.Easy_Content = data.Attribute("Easy").Value;
-            formuleFixe.Scale = double.Parse(data.Attribute("Scale").Value);
+            formuleFixe.Scale = (double)data.Attribute("Scale");
             return formuleFixe;
         }
 

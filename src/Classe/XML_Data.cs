@@ -277,9 +277,9 @@ namespace CalculMental.Classe
                        );
                     try
                     {
-                        // A missing DATA or Questions element throws here and is caught as a parse
+                        // A missing Questions element throws here and is caught as a parse
                         // failure.
-                        var questions = Temp.Element("DATA").Element("Questions");
+                        var questions = Temp.Element("Questions");
                         newCM.LoadQuestionsXElement(questions);
                     }
                     catch
