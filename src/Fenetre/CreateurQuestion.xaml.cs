@@ -524,7 +524,7 @@ namespace CalculMental.Fenetre
         private void Explorer_Click(object sender, RoutedEventArgs e)
         {
             string Base_Path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            string Path_Img = $@"{Base_Path}\Fichier Data\{Classe.XML_Data.CM_Selected_Name}\Image";
+            string Path_Img = $@"{Base_Path}\{Cm_Selected.Path_Base}\{Cm_Selected.Nom}\Image";
             Console.WriteLine(Path_Img);
             System.Diagnostics.Process.Start(Path_Img);
         }
@@ -550,7 +550,7 @@ namespace CalculMental.Fenetre
             // Must run before selected_Correction changes, or the edits would be stored in the
             // wrong set.
             SaveData(selected_sujet);
-            selected_Correction = !Question_Correction.IsChecked.Value;
+            selected_Correction = Question_Correction.IsChecked.Value;
             LoadData();
         }
 

@@ -304,8 +304,7 @@ namespace CalculMental.Fenetre
 
                         string PathSource1 = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                         // The image path is resolved next to the executable, under Path_Base, the
-                        // CM name and then an Image folder. Correction images use a different path
-                        // that has no CM name and no Image folder.
+                        // CM name and then an Image folder, as for correction images.
                         string fullpath = String.Format("{0}\\{1}\\{2}\\Image\\{3}", PathSource1, cm.Path_Base, cm.Nom, fix.Name);
 
                         Image Img_Fix = new Image() { Source = new BitmapImage(new Uri(fullpath)), HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Stretch, SnapsToDevicePixels = true };
@@ -449,7 +448,7 @@ namespace CalculMental.Fenetre
                         ImageFixe fix = Questions[question].Corrections[sujet-1] as ImageFixe;
 
                         string PathSource1 = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                        string fullpath = String.Format("{0}\\{1}\\{2}", PathSource1, cm.Path_Base, fix.Name);
+                        string fullpath = String.Format("{0}\\{1}\\{2}\\Image\\{3}", PathSource1, cm.Path_Base, cm.Nom, fix.Name);
 
                         Image Img_Fix = new Image() { Source = new BitmapImage(new Uri(fullpath)), HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Stretch, SnapsToDevicePixels = true };
                         Img_Fix.SetValue(Grid.RowProperty, target_row);
