@@ -53,8 +53,9 @@ namespace CalculMental.Fenetre
             FormattedText Pre_End = CreateFormatedText(cm.MessageFin, 20);
             // The end message is measured once at 20 pt, and the font is scaled so its width fills
             // the screen less 20 px. For example, a 400 px measurement on a 1920 px screen gives
-            // 20 × 1900 / 400 = 95.
-            int EndDiapo_FontSize = (int)(20 * (SWidth - 20) / (Pre_End.Width - Pre_End.OverhangLeading));
+            // 20 × 1900 / 400 = 95. It is clamped to between 20 and 300, as the subtitle, so an
+            // empty message (0 px wide) still gives a size WPF accepts.
+            int EndDiapo_FontSize = Math.Max(Math.Min((int)(20 * (SWidth - 20) / (Pre_End.Width - Pre_End.OverhangLeading)), 300), 20);
             Diapo_End.FontSize = EndDiapo_FontSize;
 
             // IsScripted is a nullable flag, cast here. A scripted CM builds its questions through
@@ -165,8 +166,9 @@ namespace CalculMental.Fenetre
                 // This is the end-message slide, reached when QuestionActuel equals Timer.Length -
                 // 5. UpdateTick leaves it after 3 seconds.
                 Timer[Timer.Length - 2] = 3;
-                // This is the correction slide, reached at QuestionActuel == Timer.Length - 4.
-                // UpdateTick never advances past this index.
+                // This is the last step, reached at QuestionActuel == Timer.Length - 4: the
+                // correction slide, or the end message again without correction. UpdateTick never
+                // advances past this index.
                 Timer[Timer.Length - 1] = -1; //variable fin
                 Timer[0] = 1; //Diapo temps 3
                 Timer[1] = 1; //Diapo temps 2s
@@ -578,10 +580,10 @@ namespace CalculMental.Fenetre
             {
                 Question_Txt.Visibility = Visibility.Visible;
                 Question_Number.Visibility = Visibility.Visible;
-                //affichage de l'indicateur de temps
-                if (cm.IndicateurTemps == 0) Question_TimeTxt.Visibility = Visibility.Visible;
-                if (cm.IndicateurTemps == 1) Question_TimeBarre.Visibility = Visibility.Visible;
-                if (cm.IndicateurTemps == 2) Question_TimeCircle.Visibility = Visibility.Visible;
+                //affichage de l'indicateur de temps, si "Afficher le temps" est coché
+                if (cm.VisibilitéTemps && cm.IndicateurTemps == 0) Question_TimeTxt.Visibility = Visibility.Visible;
+                if (cm.VisibilitéTemps && cm.IndicateurTemps == 1) Question_TimeBarre.Visibility = Visibility.Visible;
+                if (cm.VisibilitéTemps && cm.IndicateurTemps == 2) Question_TimeCircle.Visibility = Visibility.Visible;
 
                 Question_Number.Text = (QuestionActuel + 1).ToString();
                 //affichage des diapo
@@ -595,7 +597,7 @@ namespace CalculMental.Fenetre
                     }
                 }
             }
-            else if (QuestionActuel == Timer.Length - 5 || (QuestionActuel == Timer.Length - 5 && cm.Correction))
+            else if (QuestionActuel == Timer.Length - 5 || (QuestionActuel == Timer.Length - 4 && !cm.Correction))
             {
                 Diapo_End.Visibility = Visibility.Visible;
                 Question_Txt.Visibility = Visibility.Hidden;
@@ -689,9 +691,10 @@ namespace CalculMental.Fenetre
         private void Start_Click(object sender, RoutedEventArgs e)
         {
             Diapo_0.Visibility = Visibility.Hidden;
-            // These branches apply only when GetfromScript deferred building. Otherwise the slides
-            // already exist from Window_Loaded.
-            if (ScriptParser.Nbr_Auto && ScriptParser.Tps_Auto)
+            // These branches apply only to a scripted CM whose building GetfromScript deferred.
+            // Otherwise the slides already exist from Window_Loaded; ScriptParser's flags keep the
+            // last script parsed anywhere, so they are not read for a CM without a script.
+            if (cm.IsScripted && ScriptParser.Nbr_Auto && ScriptParser.Tps_Auto)
             {
                 ScriptParser.Tps_Question = (int)AutoTime_Get.Value;
                 ScriptParser.Nbr_Question = (int)AutoQuestion_Get.Value;
@@ -708,7 +711,7 @@ namespace CalculMental.Fenetre
                 }
 
                 CreateDiapo(ScriptParser.QuestionList);
-            } else if (ScriptParser.Nbr_Auto)
+            } else if (cm.IsScripted && ScriptParser.Nbr_Auto)
             {
                 ScriptParser.Nbr_Question = (int)AutoQuestion_Get.Value;
 
@@ -724,7 +727,7 @@ namespace CalculMental.Fenetre
                 }
 
                 CreateDiapo(ScriptParser.QuestionList);
-            } else if (ScriptParser.Tps_Auto)
+            } else if (cm.IsScripted && ScriptParser.Tps_Auto)
             {
                 ScriptParser.Tps_Question = (int)AutoTime_Get.Value;
 
