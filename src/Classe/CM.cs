@@ -58,7 +58,9 @@ namespace CalculMental.Classe
                 try
                 {
                     // The parse result is read back from ScriptParser's static state, so this call
-                    // overwrites any earlier parse.
+                    // overwrites any earlier parse. The script's images are looked up in this set's
+                    // own folder.
+                    ScriptParser.Path_CM = PathInfo;
                     ScriptParser.TryParseCMScript(Script, Correction);
                     if (ScriptParser.Nbr_Auto) return -1; else
                     return ScriptParser.Nbr_Question;

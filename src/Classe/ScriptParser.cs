@@ -909,23 +909,16 @@ namespace CalculMental.Classe
         private static void Shuffle<T>(IList<T> list)
         {
             RNGCryptoServiceProvider provider = new RNGCryptoServiceProvider();
-            // The shuffle draws its bytes from this Random, seeded from the list's hash code, and
-            // the crypto provider created above is never read. Each draw is one byte, so the list
-            // sizes this handles are bounded by Byte.MaxValue.
+            // The shuffle draws its indexes from this Random, seeded from the list's hash code, and
+            // the crypto provider created above is never read. Any list size is handled.
             Random r = new Random(list.GetHashCode());
             int n = list.Count;
             while (n > 1)
             {
-                byte[] box = new byte[1];
-                do
-                {
-                    r.NextBytes(box);
-                }
-                while (!(box[0] < n * (Byte.MaxValue / n)));
                 // k is taken from the whole range 0..n-1 before n is decremented, so the last
                 // unshuffled slot can swap with itself. This is the Fisher-Yates step that moves
                 // element k to position n-1.
-                int k = (box[0] % n);
+                int k = r.Next(n);
                 n--;
                 T value = list[k];
                 list[k] = list[n];

@@ -185,7 +185,8 @@ namespace CalculMental.Fenetre
         /// <summary>
         /// Reads the entry for the current subject from either the question set or the answer-key
         /// set, depending on selected_Correction, and fills the matching controls. Anything that is
-        /// neither a formula nor an image selects the Script type and fills nothing else.
+        /// neither a formula, an image nor a text selects the Script type and fills nothing else.
+        /// The image preview is shown only for an image.
         /// </summary>
         private void LoadData()
         {
@@ -195,6 +196,7 @@ namespace CalculMental.Fenetre
                 rt = contenue.Content[selected_sujet];
             else
                 rt = contenue.Corrections[selected_sujet];
+            Question_Preview_Image.Visibility = Visibility.Collapsed;
             if (rt is FormuleFixe)
             {
                 FormuleFixe T = rt as FormuleFixe;
@@ -210,11 +212,14 @@ namespace CalculMental.Fenetre
                 ImageFixe T = rt as ImageFixe;
                 Question_Question.Text = T.Texte_Question;
                 Question_ListeImage.SelectedIndex = spritelist.IndexOf(T.Name);
-                Question_Preview_Image.Visibility = Visibility.Visible;
-                string old_name = (Question_ListeImage.SelectedItem as ListViewItem).Content.ToString();
-                string Base_Path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                string Path_Img = $@"{Base_Path}\{Cm_Selected.Path_Base}\{Cm_Selected.Nom}\Image\{old_name}";
-                Question_Preview_Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Path_Img));
+                AfficherImage();
+            }
+            else if (rt is TexteFixe)
+            {
+                Question_TypeQuestion.SelectedIndex = 3;
+                TexteFixe T = rt as TexteFixe;
+                Question_Question.Text = T.Texte_Question;
+                Question_Texte.Text = T.Texte;
             }
             else { Question_TypeQuestion.SelectedIndex = 2; Console.WriteLine("Script Question"); }
             updatingUIElement = true;
@@ -471,7 +476,7 @@ namespace CalculMental.Fenetre
         /// <summary>
         /// Replaces the stored entry with a new object built from the controls, so fields of the
         /// old entry that are not shown in the form are not carried over. Script type saves nothing
-        /// except the description.
+        /// except the description; Texte type takes its text from the Script tab's text box.
         /// </summary>
         private void SaveData(int id)
         {
@@ -497,6 +502,17 @@ namespace CalculMental.Fenetre
                 // Without a selection, Name is left at its default value.
                 if (Question_ListeImage.SelectedIndex != -1)
                     New_contenu.Name = (Question_ListeImage.SelectedItem as ListViewItem).Content.ToString();
+                if (selected_Correction)
+                    contenue.Corrections[id] = New_contenu;
+                else
+                    contenue.Content[id] = New_contenu;
+            }
+            else if (Question_TypeQuestion.SelectedIndex == 3)//TexteType
+            {
+                TexteFixe New_contenu = new TexteFixe();
+                New_contenu.Texte_Question = Question_Question.Text;
+                New_contenu.Sujet = id;
+                New_contenu.Texte = Question_Texte.Text;
                 if (selected_Correction)
                     contenue.Corrections[id] = New_contenu;
                 else
@@ -532,6 +548,19 @@ namespace CalculMental.Fenetre
         private void Question_ListeImage_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (!updatingUIElement)
+                return;
+            AfficherImage();
+        }
+
+        /// <summary>
+        /// Shows the picture selected in the list over the formula preview. Without a selection
+        /// (no picture chosen, or a file since removed from the Image folder) no picture is shown.
+        /// </summary>
+        private void AfficherImage()
+        {
+            Question_Preview_Image.Visibility = Visibility.Visible;
+            Question_Preview_Image.Source = null;
+            if (Question_ListeImage.SelectedItem == null)
                 return;
             string old_name = (Question_ListeImage.SelectedItem as ListViewItem).Content.ToString();
             string Base_Path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);

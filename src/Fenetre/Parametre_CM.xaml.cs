@@ -115,6 +115,7 @@ namespace CalculMental.Fenetre
                 QuestionInPanel.ColumnDefinitions.Add(new ColumnDefinition() { Width = GridLength.Auto });
                 QuestionInPanel.ColumnDefinitions.Add(new ColumnDefinition());
                 QuestionInPanel.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(55) });
+                QuestionInPanel.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(55) });
 
                 // ID is 1-based. The handlers subtract 1 to index Questions, for example ID 3
                 // gives Questions[2].
@@ -167,6 +168,13 @@ namespace CalculMental.Fenetre
                 Image ParametreImg = new Image() { Source = new BitmapImage(new Uri("pack://application:,,,/Images/Icone/Icone-09.png")), Width = 40, Height = 40 };
                 Question_Parametre.Content = ParametreImg;
                 QuestionInPanel.Children.Add(Question_Parametre);
+
+                IDButton Question_Supprimer = new IDButton() { Margin = new Thickness(10, 1, 1, 1), ID = i + 1 };
+                Question_Supprimer.SetValue(Grid.ColumnProperty, 4);
+                Question_Supprimer.Click += Question_Delete_Click;
+                Image SupprimerImg = new Image() { Source = new BitmapImage(new Uri("pack://application:,,,/Images/Icone_20X/Icone-10_20X.png")), Width = 40, Height = 40 };
+                Question_Supprimer.Content = SupprimerImg;
+                QuestionInPanel.Children.Add(Question_Supprimer);
 
                 Question_Panel.Content = QuestionInPanel;
                 Question.Children.Add(Question_Panel);
@@ -262,8 +270,14 @@ namespace CalculMental.Fenetre
             ShowQuestionDialog(button.ID - 1);
         }
 
+        /// <summary>
+        /// Removes the row's question from the list; like an added question, it is saved with OK
+        /// or Apply.
+        /// </summary>
         private void Question_Delete_Click(object sender, RoutedEventArgs e)
         {
+            IDButton button = sender as IDButton;
+            Questions.RemoveAt(button.ID - 1);
             RegenerateQuestions();
         }
 
@@ -318,12 +332,14 @@ namespace CalculMental.Fenetre
 
         /// <summary>
         /// The same padding as when a question is added. Lowering the subject count leaves the
-        /// extra formulas in place.
+        /// extra formulas in place. The count is written to the CM at once, as the question editor
+        /// lists its subjects from it.
         /// </summary>
         private void NombreSujet_CM_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             if (!updatingUIElement)
                 return;
+            CM_Selected.Sujet = NombreSujet_CM.Value.Value;
 
             foreach (Question quest in Questions)
             {

@@ -86,6 +86,22 @@ namespace CalculMental.Tests
         }
 
         [Fact]
+        public void UnEntierDePlusDe255ValeursAvecParamTrouveSaValeur()
+        {
+            Generer(Question + @"
+<Variable Nom=""N"" Type=""Entier"" Valeur=""[1,300]"" Param=""N % 7 == 0""/>
+<Formule Formule=""N""/>");
+
+            Assert.Equal(3, ScriptParser.QuestionList.Count);
+            foreach (Question q in ScriptParser.QuestionList)
+            {
+                int n = int.Parse(Formule(q.Content[0]));
+                Assert.InRange(n, 1, 300);
+                Assert.Equal(0, n % 7);
+            }
+        }
+
+        [Fact]
         public void UneImageEstChercheeDansLeDossierImageDuCM()
         {
             using (DossierTemporaire dossier = new DossierTemporaire())
@@ -121,6 +137,20 @@ namespace CalculMental.Tests
         public void NbrQuestionDUnCMScripte(string script, int attendu)
         {
             Assert.Equal(attendu, new CM() { IsScripted = true, Script = script }.NbrQuestion());
+        }
+
+        [Fact]
+        public void NbrQuestionChercheLesImagesDansLeDossierDuCM()
+        {
+            using (DossierTemporaire dossier = new DossierTemporaire())
+            {
+                Directory.CreateDirectory(Path.Combine("Tables", "Image"));
+                File.WriteAllText(Path.Combine("Tables", "Image", "chat.png"), "");
+                ScriptParser.Path_CM = dossier.Chemin;
+                CM cm = new CM() { IsScripted = true, Script = Question + @"<Image Nom=""chat.png""/>", PathInfo = Path.Combine(dossier.Chemin, "Tables") };
+
+                Assert.Equal(3, cm.NbrQuestion());
+            }
         }
     }
 }
