@@ -35,8 +35,6 @@ namespace CalculMental
 
         Boolean EscapeRename = false;
 
-        Boolean FirstSelection = true;
-
 
         private string[] ImageNames = new string[] {   "pack://application:,,,/Images/Icone_20X/Icone-11_20X.png",
                                                         "pack://application:,,,/Images/Icone_20X/Icone-02_20X.png",
@@ -229,7 +227,7 @@ namespace CalculMental
         {
             Arborescence.Items.Clear();
 
-            Arborescence.ContextMenu = CreateContextMenu(FolderType.Folder);
+            Arborescence.ContextMenu = CreateContextMenu(FolderType.Folder, true);
 
             Arborescence.PATH = "Fichier Data/";
 
@@ -309,9 +307,6 @@ namespace CalculMental
                 newone.Expanded += TreeExpand;
                 newone.Collapsed += TreeExpand;
 
-                newone.MouseRightButtonUp += TVI_MouseRightButtonUp;
-                newone.MouseRightButtonDown += TVI_MouseRightButtonDown;
-
                 // Exercise-set folders are leaves; their files are not listed as children.
                 switch (type)
                 {
@@ -334,11 +329,13 @@ namespace CalculMental
 
         /// <summary>
         /// Every node gets the same menu; only "Nouveau" is disabled on exercise-set types, so
-        /// nothing can be created inside a set.
+        /// nothing can be created inside a set. The root "Fichier Data" keeps only "Nouveau" and
+        /// "Coller".
         /// </summary>
-        private ContextMenu CreateContextMenu(FolderType type)
+        private ContextMenu CreateContextMenu(FolderType type, bool racine = false)
         {
             ContextMenu cMenu = new ContextMenu();
+            cMenu.Opened += ContextMenu_Opened;
 
             //New
             MenuItem menuNew = new MenuItem();
@@ -372,6 +369,7 @@ namespace CalculMental
 
             menuNew.Click += MenuRenamme_Click;
             menuNew.Header = "Renommer";
+            menuNew.IsEnabled = !racine;
 
             img = new Image();
             img.Height = 20;
@@ -387,6 +385,7 @@ namespace CalculMental
 
             menuNew.Click += MenuDelete_Click;
             menuNew.Header = "Supprimer";
+            menuNew.IsEnabled = !racine;
 
             img = new Image();
             img.Height = 20;
@@ -401,6 +400,7 @@ namespace CalculMental
 
             menuNew.Click += MenuDuplicate_Click;
             menuNew.Header = "Dupliquer";
+            menuNew.IsEnabled = !racine;
 
             img = new Image();
             img.Height = 20;
@@ -422,6 +422,7 @@ namespace CalculMental
 
             menuNew.Click += MenuCopy_Click;
             menuNew.Header = "Copier";
+            menuNew.IsEnabled = !racine;
 
             img = new Image();
             img.Height = 20;
@@ -437,6 +438,7 @@ namespace CalculMental
 
             menuNew.Click += MenuCut_Click;
             menuNew.Header = "Couper";
+            menuNew.IsEnabled = !racine;
 
             img = new Image();
             img.Height = 20;
@@ -690,26 +692,12 @@ namespace CalculMental
         }
 
         /// <summary>
-        /// TreeView Event
+        /// TreeView Event: a menu that opens, with the mouse or the keyboard, records its node in
+        /// Selected, and every context-menu action runs on that node.
         /// </summary>
-        private void TVI_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        private void ContextMenu_Opened(object sender, RoutedEventArgs e)
         {
-            FirstSelection = true;
-        }
-
-        /// <summary>
-        /// Only the first right-button release after a press records Selected, and every
-        /// context-menu action runs on that node.
-        /// </summary>
-        private void TVI_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
-        {
-            if (FirstSelection)
-            {
-                Selected = sender as TVICalMen;
-               
-            }
-
-            FirstSelection = false;
+            Selected = (sender as ContextMenu).PlacementTarget as TVICalMen;
         }
 
         private void Arborescence_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
@@ -754,7 +742,8 @@ namespace CalculMental
             else
                 type = Selected.Type;
 
-            Ajout_Node thisWD = new Ajout_Node() { base_Type = type };
+            // The names of the folder's sub-folders are refused, so nothing is overwritten.
+            Ajout_Node thisWD = new Ajout_Node() { base_Type = type, nameUsed = Directory.GetDirectories(Selected.PATH).Select(Path.GetFileName).ToList() };
 
             thisWD.InitFolderType();
 
@@ -833,13 +822,15 @@ namespace CalculMental
         }
 
         /// <summary>
-        /// Enter and LostFocus can both call this; the flag set at the end makes only the first
-        /// call act.
+        /// Enter and LostFocus can both call this; the flag set at the start makes only the first
+        /// call act, until OK on the name-in-use message lets the next one check a new name.
         /// </summary>
         private void CheckRenameValue()
         {
             if (EscapeRename)
                 return;
+
+            EscapeRename = true;
 
      
             
@@ -880,9 +871,9 @@ namespace CalculMental
 
                 if (mbr == MessageBoxResult.OK)
                 {
-                    // The flag is still set to true below even after this, so a later Enter or
-                    // LostFocus no longer renames.
+                    // The box stays for another name: the next Enter or LostFocus checks it.
                     tb.Focus();
+                    EscapeRename = false;
                 }
                 else
                 {
@@ -893,8 +884,6 @@ namespace CalculMental
 
                 }
             }
-
-            EscapeRename = true;
 
         }
 
@@ -938,9 +927,16 @@ namespace CalculMental
             while (Directory.Exists(Path1 + " (" + i.ToString() + ")"))
                 i++;
 
-            // A new node of the same type is created under the same parent using the first free
-            // number.
-            XML_Data.CreateNewTVI(Name1 + " (" + i.ToString() + ")", parent.PATH, Selected.Type, Selected.ParentType, false);
+            // The node's folder is copied with all its files under the first free number. A set's
+            // copy takes the new folder's name as its Nom; a broken set is copied as it is.
+            string newPath = Path1 + " (" + i.ToString() + ")";
+            CopyDirectory(Selected.PATH, newPath);
+            if (Selected.Type == FolderType.CM || Selected.Type == FolderType.CMCorrection)
+            {
+                XDocument config = XDocument.Load(Path.Combine(newPath, "Config.xml"));
+                config.Element("DATA").Element("Nom").Attribute("Value").Value = Name1 + " (" + i.ToString() + ")";
+                config.Save(Path.Combine(newPath, "Config.xml"));
+            }
             
             parent.Items.Clear();
             parent.IsExpanded = true;

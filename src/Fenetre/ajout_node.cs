@@ -17,7 +17,7 @@ namespace CalculMental.Fenetre
         public bool theme = false;
 
         private ToolTip toolTip;
-        private List<string> nameUsed = new List<string>();
+        public List<string> nameUsed = new List<string>();
         public CalculMental.Classe.FolderType base_Type;
         /// <summary>
         /// Order must match the items of the CM_Type ComboBox, since the selected index picks the
