@@ -85,9 +85,11 @@ namespace CalculMental
             string DlPage;
             try
             {
-                System.IO.Stream ststrems = client.OpenRead(url);
-                StreamReader reader = new StreamReader(ststrems);
-                DlPage = reader.ReadToEnd();
+                // The client, the stream and its reader are closed once the page is read.
+                using (client)
+                using (System.IO.Stream ststrems = client.OpenRead(url))
+                using (StreamReader reader = new StreamReader(ststrems))
+                    DlPage = reader.ReadToEnd();
                 
             }
             catch
@@ -96,18 +98,17 @@ namespace CalculMental
             }
 
             // The first line of the page is skipped; the version is read from the second line,
-            // taken after its first 'V' and up to the next space, so for "Version V1.2 (..." it
-            // gives "1.2".
+            // taken after its first 'V' and up to the next space or the line's end, so for
+            // "Version V1.2 (..." it gives "1.2". A page without such a line is not checked.
             string[] structPage = DlPage.Split(new char[] { '\n' });
             
             string NewVersion = "";
 
+            if (structPage.Length < 2 || !structPage[1].Contains("V")) return;
             string txt = structPage[1].Split(new char[] { 'V' })[1];
 
             int i = 0;
-            // The loop needs a space after the version; without one it runs past the end of the
-            // text and throws.
-            while (txt[i] != ' ')
+            while (i < txt.Length && txt[i] != ' ')
             {
                 NewVersion += txt[i].ToString();
                 i++;
@@ -155,7 +156,12 @@ namespace CalculMental
                     return true;
                 }
 
-                // Each part must parse as an integer, otherwise int.Parse throws.
+                // A part that is not a whole number, such as "1.2b", is not taken as newer.
+                if (!int.TryParse(sNewV[i], out _))
+                {
+                    return false;
+                }
+
                 if(int.Parse(sNewV[i]) >  int.Parse(sActV[i]))
                 {
                     return true;
@@ -247,13 +253,12 @@ namespace CalculMental
             //Get All SubDirectory
             var folder = Directory.GetDirectories(path);
 
-            // parentType and open are declared outside the loop, so a sibling without TypeInfo.xml
-            // inherits the values read for an earlier sibling.
-            FolderType parentType = FolderType.Folder;
-            bool open = false;
-
             foreach (var folders in folder)
             {
+                // Each folder starts from these values, so one without TypeInfo.xml does not take
+                // those read for an earlier sibling.
+                FolderType parentType = FolderType.Folder;
+                bool open = false;
 
                 Console.WriteLine(folders);
 
@@ -476,13 +481,14 @@ namespace CalculMental
             type = FolderType.CM;
 
             //Load of CM
-            XDocument doc = XDocument.Load(Path.Combine(name, "Config.xml"));
-            XElement dataCM = doc.Element("DATA");
+            XDocument doc;
 
             
             CM cm = new CM();
             try
             {
+                doc = XDocument.Load(Path.Combine(name, "Config.xml"));
+                XElement dataCM = doc.Element("DATA");
                 cm = CM.LoadXElement(dataCM);
             }
             catch (Exception)

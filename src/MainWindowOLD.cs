@@ -60,9 +60,11 @@ namespace CalculMental
             // Any network or read failure skips the update check silently.
             try
             {
-                Stream s = client.OpenRead(RawLatestVersion);
-                StreamReader m = new StreamReader(s);
-                RawText = m.ReadToEnd();
+                // The client, the stream and its reader are closed once the notes are read.
+                using (client)
+                using (Stream s = client.OpenRead(RawLatestVersion))
+                using (StreamReader m = new StreamReader(s))
+                    RawText = m.ReadToEnd();
 
 
             }
@@ -71,17 +73,18 @@ namespace CalculMental
                 return;
             }
 
-            // Expects the version on the second line after the first "V", ending at a space:
-            // "Calcul_Mental V1.2 (2018)" gives "1.2". A line with no V or no trailing space
-            // throws.
+            // Expects the version on the second line after the first "V", ending at a space or at
+            // the line's end: "Calcul_Mental V1.2 (2018)" gives "1.2". Notes without a second
+            // line or without a V on it are not checked.
             Note = RawText.Split('\n');
 
             NewVersion = "";
+            if (Note.Length < 2 || !Note[1].Contains("V")) return;
             splitVersion = Note[1].Split('V');
             NewVersion2 = splitVersion[1];
 
             int i = 0;
-            while (NewVersion2[i] != ' ')
+            while (i < NewVersion2.Length && NewVersion2[i] != ' ')
             {
                 NewVersion += NewVersion2[i];
                 i++;
@@ -127,7 +130,9 @@ namespace CalculMental
             {
                 if (i >= CurrentVersion.Length)
                     return true;
-                // int.Parse throws if a part is not a whole number, such as "1.2b".
+                // A part that is not a whole number, such as "1.2b", is not taken as newer.
+                if (!int.TryParse(NewVersion[i], out _))
+                    return false;
                 if (int.Parse(NewVersion[i]) > int.Parse(CurrentVersion[i]))
                     return true;
                 else if (int.Parse(NewVersion[i]) < int.Parse(CurrentVersion[i]))

@@ -214,7 +214,7 @@ namespace CalculMental.Classe
 
         public virtual XElement GetXElement()
         {
-            return new XElement("Base Contenue");
+            return new XElement("Content", new XAttribute("Type", "Base Contenue"));
         }
 
         /// <summary>
@@ -236,6 +236,11 @@ namespace CalculMental.Classe
             if (data.Attribute("Type").Value == "Texte")
             {
                 return TexteFixe.LoadXElement_Second(data);
+            }
+            else
+            if (data.Attribute("Type").Value == "Script")
+            {
+                return ScriptFixe.LoadXElement_Second(data);
             }
             else
             {
@@ -281,16 +286,18 @@ namespace CalculMental.Classe
                     return false;
             }
 
-            // When a is none of the known kinds, Sujet and Texte_Question are compared instead.
+            // When a is none of the known kinds, Sujet and Texte_Question are compared instead; a
+            // null is equal only to another null.
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return ReferenceEquals(a, b);
             return Equals(a, b);
         }
 
         public static bool operator !=(Base_Contenue a, Base_Contenue b)
         {
-            if (!ReferenceEquals(a, null))
+            if (ReferenceEquals(a, null))
             {
-                if (!ReferenceEquals(b, null))
-                    return !Equals(a, b);
+                if (ReferenceEquals(b, null))
+                    return false;
                 else
                     return true;
             }
@@ -327,7 +334,7 @@ namespace CalculMental.Classe
                     return true;
             }
 
-            return false;
+            return ReferenceEquals(b, null) || !Equals(a, b);
         }
 
         /// <summary>
@@ -471,7 +478,7 @@ namespace CalculMental.Classe
         public override XElement GetXElement()
         {
             XElement Balise = new XElement("Content",
-                new XAttribute("Type", "Image"),
+                new XAttribute("Type", "Script"),
                 new XAttribute("Sujet", Sujet),
                  new XAttribute("Texte", Texte_Question),
                 new XAttribute("Script", Script));
@@ -479,13 +486,13 @@ namespace CalculMental.Classe
             return Balise;
         }
 
-        public static ImageFixe LoadXElement_Second(XElement data)
+        public static ScriptFixe LoadXElement_Second(XElement data)
         {
-            ImageFixe imgFixe = new ImageFixe();
-            imgFixe.Name = data.Attribute("Name").Value;
-            imgFixe.Sujet = int.Parse(data.Attribute("Sujet").Value);
-            imgFixe.Texte_Question = data.Attribute("Texte").Value;
-            return imgFixe;
+            ScriptFixe scriptFixe = new ScriptFixe();
+            scriptFixe.Script = data.Attribute("Script").Value;
+            scriptFixe.Sujet = int.Parse(data.Attribute("Sujet").Value);
+            scriptFixe.Texte_Question = data.Attribute("Texte").Value;
+            return scriptFixe;
         }
 
         public static bool Equals(ScriptFixe a, ScriptFixe b)

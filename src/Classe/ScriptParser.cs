@@ -430,7 +430,7 @@ namespace CalculMental.Classe
                      BC = CreateBaseContenue(i,Correction);
                     //Check si les questions générées ne sont pas encore présent dans List
                     foreach (Base_Contenue bc in BCs)
-                        Different = (bc != BC[0]) | Different;
+                        Different = (bc != BC[0]) & Different;
                     //On rajoute 1 au compteur du nombre de tests lancé
                     TreatedQuestion += 1;
                 }
@@ -503,9 +503,8 @@ namespace CalculMental.Classe
                 else if(node.Type == NodeType.While)
                 { 
                     // A While inside a disabled block pushes a plain "While"+i marker without
-                    // evaluating its condition. Its EndWhile will then take the jump-back branch,
-                    // but since generation stays off, the body is skipped each pass until cptWhile
-                    // passes MaxBoucleSize.
+                    // evaluating its condition. Its EndWhile pops it without jumping back, since
+                    // generation is still off there.
                     if (!GenerationActiv) IfStack.Push("While"+i);
                 }
                 //Si le if n'a une condition vrai on savoir si le code suivant devait être générer ou pas
@@ -541,9 +540,11 @@ namespace CalculMental.Classe
                     }
                     //Si il n'est pas off c'est qu'il est On donc on le mets Off
                     //Si ce n'est ni on n'off sa levera une exception à la fermeture de la fonction
+                    //Un If dans un bloc désactivé garde son marqueur neutre : la génération reste Off
                     else
                     {
                         if (Else != "If") throw new Exception("Problème avec les block de fin de If;While;...");
+                        if (!GenerationActiv) { IfStack.Push("If"); continue; }
                         IfStack.Push("IfOff");
                         GenerationActiv = false;
                     }
@@ -557,6 +558,8 @@ namespace CalculMental.Classe
                     else
                     {
                         if (!endWhile.StartsWith("While")) throw new Exception("Problème avec les block de fin de If;While;...");
+                        //Un While dans un bloc désactivé se ferme sans revenir en arrière
+                        if (!GenerationActiv) continue;
                         // Jumps back to the While node. The stack entry holds "While" plus the
                         // node index, for example "While7" yields 7, and the -1 makes up for the
                         // loop's i++, so the condition is evaluated again at node 7.
@@ -579,18 +582,18 @@ namespace CalculMental.Classe
                 foreach (KeyValuePair<String,Object> entry in Variables)
                 {
                     //VarName représente la forme de Regex pour rechercher la variable.
-                    node.Nbr                   = Regex.Replace(node.Nbr                  , "("+entry.Key+")" + @"\b", entry.Value.ToString());
-                    node.Temps                 = Regex.Replace(node.Temps                , "("+entry.Key+")" + @"\b", entry.Value.ToString());
-                    node.Value                 = Regex.Replace(node.Value                , "(" + entry.Key + ")" + @"\b", entry.Value.ToString());
-                    node.Param                 = Regex.Replace(node.Param                , "(" + entry.Key + ")" + @"\b", entry.Value.ToString());
-                    node.Formule               = Regex.Replace(node.Formule              , "(" + entry.Key + ")" + @"\b", entry.Value.ToString());
-                    node.FormuleCorrection     = Regex.Replace(node.FormuleCorrection    , "(" + entry.Key + ")" + @"\b", entry.Value.ToString());
-                    node.Texte                 = Regex.Replace(node.Texte                , "(" + entry.Key + ")" + @"\b", entry.Value.ToString());
-                    node.Condition             = Regex.Replace(node.Condition            , "(" + entry.Key + ")" + @"\b", entry.Value.ToString());
-                    node.ImageName             = Regex.Replace(node.ImageName            , "(" + entry.Key + ")" + @"\b", entry.Value.ToString());
-                    node.ImageCorrectionName   = Regex.Replace(node.ImageCorrectionName  , "(" + entry.Key + ")" + @"\b", entry.Value.ToString());
-                    node.TexteQuestion         = Regex.Replace(node.TexteQuestion        , "(" + entry.Key + ")" + @"\b", entry.Value.ToString());
-                    node.TexteCorrection       = Regex.Replace(node.TexteCorrection      , "(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.Nbr                   = Regex.Replace(node.Nbr                  , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.Temps                 = Regex.Replace(node.Temps                , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.Value                 = Regex.Replace(node.Value                , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.Param                 = Regex.Replace(node.Param                , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.Formule               = Regex.Replace(node.Formule              , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.FormuleCorrection     = Regex.Replace(node.FormuleCorrection    , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.Texte                 = Regex.Replace(node.Texte                , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.Condition             = Regex.Replace(node.Condition            , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.ImageName             = Regex.Replace(node.ImageName            , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.ImageCorrectionName   = Regex.Replace(node.ImageCorrectionName  , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.TexteQuestion         = Regex.Replace(node.TexteQuestion        , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
+                    node.TexteCorrection       = Regex.Replace(node.TexteCorrection      , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
 
                 }
 

@@ -159,8 +159,9 @@ namespace CalculMental.Classe
                     MessageBox.Show("Impossible d'enregistrer le fichier Config.xml", "Erreur", MessageBoxButton.OK, MessageBoxImage.Hand);
                     return false;
                 }
-                // The selected name is updated only after both files are written.
-                CM_Selected_Name = Name;
+                // The selected name is updated only after both files are written, to the folder's
+                // name after a move.
+                CM_Selected_Name = CM_Selected.Nom;
                 return true;
             }
             Console.WriteLine("Le fichier demandé n'existe pas : {0}; {1}", Name, path);

@@ -233,8 +233,10 @@ namespace CalculMental.Fenetre
             {
                 FormulaControl controle = tmp.Content as FormulaControl;
                 // Spaces keep the inserted piece separate from its neighbours. position_insertion
-                // then moves past it, so repeated clicks append in order.
+                // then moves past it, so repeated clicks append in order. A position left beyond a
+                // text that got shorter since inserts at its end.
                 string input = " " + controle.Formula + " ";
+                position_insertion = Math.Min(position_insertion, inputTextBox.Text.Length);
                 inputTextBox.Text = inputTextBox.Text.Insert(position_insertion, input);
                 position_insertion += input.Length;
             }
@@ -295,15 +297,16 @@ namespace CalculMental.Fenetre
                         }
                         else if (nbpara == 0)
                         {
-                            if (i > 1)
-                            {
-                                if (oper.Contains($"{input[i - 2]}{input[i - 1]}{input[i]}"))
-                                    i -= 2;
-                            }
+                            // The name ends just before the '(', and i stops just before the name
                             if (i > 2)
                             {
-                                if (oper.Contains($"{input[i - 3]}{input[i - 2]}{input[i - 1]}{input[i]}"))
-                                    i -= 3;
+                                if (oper.Contains($"{input[i - 3]}{input[i - 2]}{input[i - 1]}"))
+                                    i -= 4;
+                            }
+                            if (i > 3)
+                            {
+                                if (oper.Contains($"{input[i - 4]}{input[i - 3]}{input[i - 2]}{input[i - 1]}"))
+                                    i -= 5;
                             }
                             break;
                         }
@@ -336,7 +339,7 @@ namespace CalculMental.Fenetre
                 }
                 if (i < input.Length - 3)
                 {
-                    if (oper.Contains($"{input[i + 3]}{input[i + 1]}{input[i + 2]}"))
+                    if (oper.Contains($"{input[i]}{input[i + 1]}{input[i + 2]}{input[i + 3]}"))
                         i += 4;
                 }
                 for (i = i; i < input.Length; i++)
@@ -355,8 +358,10 @@ namespace CalculMental.Fenetre
                         }
                         else if (nbpara == 0)
                         {
+                            // The closing parenthesis ends the denominator and is kept in it
                             if (i + 1 < input.Length && input[i + 1] != '^')
                             {
+                                i++;
                                 break;
                             }
                             do_a_parenthese_precedent = false;
@@ -406,7 +411,7 @@ namespace CalculMental.Fenetre
                 }
                 if (i < input.Length - 3)
                 {
-                    if (oper.Contains($"{input[i + 3]}{input[i + 1]}{input[i + 2]}"))
+                    if (oper.Contains($"{input[i]}{input[i + 1]}{input[i + 2]}{input[i + 3]}"))
                         i += 4;
                 }
                 for (i = i; i < input.Length; i++)
@@ -421,8 +426,10 @@ namespace CalculMental.Fenetre
                         nbpara--;
                         if (nbpara <= 0)
                         {
+                            // The closing parenthesis ends the exponent and is kept in it
                             if (i + 1 < input.Length && input[i + 1] != '^')
                             {
+                                i++;
                                 break;
                             }
                             do_a_parenthese_precedent = false;

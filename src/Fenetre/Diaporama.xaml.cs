@@ -110,10 +110,11 @@ namespace CalculMental.Fenetre
             {
                 WpfMath.TexFormula formula = ParseFormula(cm.SousTitre.Substring(9));
                 WpfMath.TexRenderer renderer =
-                formula.GetRenderer(WpfMath.TexStyle.Display, 20, "Arial");
+                formula?.GetRenderer(WpfMath.TexStyle.Display, 20, "Arial");
                 // The subtitle formula is rendered at size 20 to measure it, then scaled to 90 %
                 // of the screen width or a third of its height less 20 px, whichever is smaller.
-                double Scale = Math.Min(w / renderer.RenderSize.Width, ((SHeight / 3) - 20) / renderer.RenderSize.Height);
+                // A formula that does not parse (its message is shown) keeps size 20.
+                double Scale = renderer == null ? 1 : Math.Min(w / renderer.RenderSize.Width, ((SHeight / 3) - 20) / renderer.RenderSize.Height);
 
                 int SousTitle_FontSize = Math.Min((int)(20 * Scale), 300);//Ratio de convertion en fonction des pixels de l'écran
 
@@ -275,11 +276,11 @@ namespace CalculMental.Fenetre
                         WpfMath.TexFormula formula = ParseFormula(fix.Latex_Content);
 
                         WpfMath.TexRenderer renderer =
-                        formula.GetRenderer(WpfMath.TexStyle.Display, Formule_FontSize, "Arial");
+                        formula?.GetRenderer(WpfMath.TexStyle.Display, Formule_FontSize, "Arial");
                         // The formula is rendered once at size 20 to measure it. The scale fits it
                         // both to the cell width and to the height left after the question text.
-                        // The result is capped at 300.
-                        double Scale = Math.Min(Width / renderer.RenderSize.Width, (MaxHeight - Test_Normal_Size.Height) / renderer.RenderSize.Height);
+                        // The result is capped at 300. A formula that does not parse keeps size 20.
+                        double Scale = renderer == null ? 1 : Math.Min(Width / renderer.RenderSize.Width, (MaxHeight - Test_Normal_Size.Height) / renderer.RenderSize.Height);
                         int FormulaFont_Size = Math.Min((int)(Formule_FontSize * Scale), 300);//Ratio de convertion en fonction des pixels de l'écran
 
                         //Texte de la question
@@ -437,9 +438,10 @@ namespace CalculMental.Fenetre
                         WpfMath.TexFormula formula = ParseFormula(fix.Latex_Content);
 
                         WpfMath.TexRenderer renderer =
-                        formula.GetRenderer(WpfMath.TexStyle.Display, Question_FontSize, "Arial");
+                        formula?.GetRenderer(WpfMath.TexStyle.Display, Question_FontSize, "Arial");
 
-                        double Scale = Math.Min(teste / renderer.RenderSize.Width, (noir - 14) / renderer.RenderSize.Height);
+                        // A formula that does not parse keeps size 20.
+                        double Scale = renderer == null ? 1 : Math.Min(teste / renderer.RenderSize.Width, (noir - 14) / renderer.RenderSize.Height);
                         int FormulaFont_Size = (int)(Question_FontSize * Scale);
                         WpfMath.Controls.FormulaControl Latex_Formula = new WpfMath.Controls.FormulaControl() { Formula = fix.Latex_Content, Scale = FormulaFont_Size, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, SnapsToDevicePixels = true };
                         Latex_Formula.SetValue(Grid.RowProperty, target_row);
@@ -523,7 +525,8 @@ namespace CalculMental.Fenetre
 
         private WpfMath.TexFormula ParseFormula(string input)
         {
-            // After showing the message, this returns null when the input cannot be parsed.
+            // After showing the message, this returns null when the input cannot be parsed; the
+            // callers then skip the measurement.
             WpfMath.TexFormula formula = null;
             try
             {

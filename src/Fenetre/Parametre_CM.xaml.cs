@@ -241,16 +241,16 @@ namespace CalculMental.Fenetre
             Questions.Add(new Question() { ID = Questions.Count });
 
             // Every question, old and new, is padded so Content and Corrections hold at least one
-            // formula per subject. Sujet is the index the formula is added at. Lists are never
-            // shrunk.
+            // formula per subject, counted as the CM holds it. Sujet is the index the formula is
+            // added at. Lists are never shrunk.
             foreach (Question quest in Questions)
             {
-                while (quest.Content.Count < NombreSujet_CM.Value)
+                while (quest.Content.Count < CM_Selected.Sujet)
                 {
                     quest.Content.Add(new FormuleFixe() { Sujet = quest.Content.Count });
                 }
 
-                while (quest.Corrections.Count < NombreSujet_CM.Value)
+                while (quest.Corrections.Count < CM_Selected.Sujet)
                 {
                     quest.Corrections.Add(new FormuleFixe() { Sujet = quest.Corrections.Count });
                 }
@@ -301,7 +301,7 @@ namespace CalculMental.Fenetre
                 CM_Selected.NameChanged = true;
             }
 
-            CM_Selected.Sujet = NombreSujet_CM.Value.Value;
+            CM_Selected.Sujet = NombreSujet_CM.Value ?? CM_Selected.Sujet;
             CM_Selected.SousTitre = SousTitre_CM.Text;
             CM_Selected.MessageFin = EndTitle_CM.Text;
             CM_Selected.VisibilitéTemps = TimeVisibility_CM.IsChecked.Value;
@@ -320,12 +320,12 @@ namespace CalculMental.Fenetre
 
         /// <summary>
         /// Every change in a question's time saves the whole CM immediately, without waiting for OK
-        /// or Apply.
+        /// or Apply. An emptied box keeps the question's time.
         /// </summary>
         private void Time_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             IDIntegerUpDown update = sender as IDIntegerUpDown;
-            Questions[update.ID - 1].Temp = update.Value.Value;
+            Questions[update.ID - 1].Temp = update.Value ?? Questions[update.ID - 1].Temp;
 
             SaveAll();
         }
@@ -333,13 +333,13 @@ namespace CalculMental.Fenetre
         /// <summary>
         /// The same padding as when a question is added. Lowering the subject count leaves the
         /// extra formulas in place. The count is written to the CM at once, as the question editor
-        /// lists its subjects from it.
+        /// lists its subjects from it; an emptied box keeps the last count.
         /// </summary>
         private void NombreSujet_CM_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             if (!updatingUIElement)
                 return;
-            CM_Selected.Sujet = NombreSujet_CM.Value.Value;
+            CM_Selected.Sujet = NombreSujet_CM.Value ?? CM_Selected.Sujet;
 
             foreach (Question quest in Questions)
             {

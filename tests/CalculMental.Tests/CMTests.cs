@@ -47,6 +47,7 @@ namespace CalculMental.Tests
                 Question question = new Question() { Description = "Q1", Temp = 12, ID = 4 };
                 question.Content.Add(new FormuleFixe() { Sujet = 0, Texte_Question = "Calcule", Latex_Content = "\\frac{1}{3}", Easy_Content = "1/3", Scale = 22.5 });
                 question.Content.Add(new ImageFixe() { Sujet = 1, Name = "chat.png" });
+                question.Content.Add(new ScriptFixe() { Sujet = 2, Script = "<Formule Formule=\"1\"/>" });
                 question.Corrections.Add(new TexteFixe() { Sujet = 0, Texte = "Vrai" });
                 cm.Questions.Add(question);
                 XElement questions = cm.GetQuestionsXElement();
@@ -61,6 +62,7 @@ namespace CalculMental.Tests
                 FormuleFixe formule = Assert.IsType<FormuleFixe>(q.Content[0]);
                 Assert.Equal(("Calcule", "\\frac{1}{3}", "1/3", 22.5), (formule.Texte_Question, formule.Latex_Content, formule.Easy_Content, formule.Scale));
                 Assert.Equal((1, "chat.png"), (q.Content[1].Sujet, Assert.IsType<ImageFixe>(q.Content[1]).Name));
+                Assert.Equal((2, "<Formule Formule=\"1\"/>"), (q.Content[2].Sujet, Assert.IsType<ScriptFixe>(q.Content[2]).Script));
                 Assert.Equal("Vrai", Assert.IsType<TexteFixe>(q.Corrections[0]).Texte);
                 Assert.Equal(typeof(Base_Contenue), q.Corrections[1].GetType());
 
@@ -71,6 +73,19 @@ namespace CalculMental.Tests
             {
                 CultureInfo.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void LesOperateursDeContenuSontCoherents()
+        {
+            Base_Contenue vide = null;
+            FormuleFixe un = new FormuleFixe() { Latex_Content = "1" };
+            FormuleFixe deux = new FormuleFixe() { Latex_Content = "2" };
+
+            Assert.Equal((false, true), (un == deux, un != deux));
+            Assert.Equal((false, true), (new Base_Contenue() { Sujet = 1 } == new Base_Contenue(), new Base_Contenue() { Sujet = 1 } != new Base_Contenue()));
+            Assert.Equal((false, true, false, true), (vide == un, vide != un, un == vide, un != vide));
+            Assert.Equal((true, false), (vide == null, vide != null));
         }
     }
 }

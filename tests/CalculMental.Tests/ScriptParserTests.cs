@@ -60,6 +60,20 @@ namespace CalculMental.Tests
         }
 
         [Fact]
+        public void UnBlocDansUnIfFauxResteSansGeneration()
+        {
+            Question q = Generer(Question + @"
+<Texte TexteQuestion=""dehors""/>
+<If Condition=""1 == 2""/>
+<While Condition=""1 == 1""/><EndWhile/>
+<If Condition=""1 == 1""/><Else/><EndIf/>
+<Texte TexteQuestion=""dedans""/>
+<EndIf/>");
+
+            Assert.Equal("dehors", Texte(q.Content[0]));
+        }
+
+        [Fact]
         public void UnWhileSArreteQuandSaConditionDevientFausse()
         {
             Question q = Generer(Question + @"
@@ -83,6 +97,16 @@ namespace CalculMental.Tests
 <Texte TexteQuestion=""Lettre vaut Somme""/>");
 
             Assert.Equal("b vaut 18", Texte(q.Content[0]));
+        }
+
+        [Fact]
+        public void UneVariableNeRemplaceQueDesMotsEntiers()
+        {
+            Question q = Generer(Question + @"
+<Variable Nom=""e"" Type=""Texte"" Valeur=""5""/>
+<Texte TexteQuestion=""Que vaut e ?""/>");
+
+            Assert.Equal("Que vaut 5 ?", Texte(q.Content[0]));
         }
 
         [Fact]
