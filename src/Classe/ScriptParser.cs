@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 
 namespace CalculMental.Classe
@@ -36,8 +35,7 @@ namespace CalculMental.Classe
         //le passe en paramplus profond du language pour le parser
         public static void TryParseCMScript(string script,bool CorrectionActif = false) {
             if (script.Length == 0) return;
-            try{ ScriptParser.CheckForError(script); }
-            catch (Exception ex) { throw ex; }
+            CheckForError(script);
             // The Auto flags are reset before parsing because Check_Question only ever sets them
             // to true.
             Nbr_Auto = false;
@@ -140,7 +138,7 @@ namespace CalculMental.Classe
             }
         }
 
-        //Método para checkear los errores en la question
+        //Checkeur d'erreur pour la balise Question
         private static ScriptNode Check_Question(string script, int ID) {
             string text    = "";
             string NbrSuj  = "";
@@ -190,26 +188,26 @@ namespace CalculMental.Classe
             //Le paramètre Formule est obligatoire c'est pourquoi on ne check pas son présence ici
             //On renvoie une exception vers le haut s'il y a une erreur de syntaxe dans la requète regex
             try {
-                // When the Formule attribute is absent, Q_t is set only to demand
-                // FormuleCorrection next. When it is present, C_t records that a question part
+                // When the Formule attribute is absent, C_t is set only to demand
+                // FormuleCorrection next. When it is present, Q_t records that a question part
                 // exists.
                 if (!Regex.IsMatch(script, @"Formule=""(.*?)""")) {
-                    Q_t = QuestionType.Formule;
+                    C_t = QuestionType.Formule;
                 }
-                else { F_q = Regex.Match(script, @"Formule=""(.*?)""").Groups[1].Value; C_t = QuestionType.Formule; }
+                else { F_q = Regex.Match(script, @"Formule=""(.*?)""").Groups[1].Value; Q_t = QuestionType.Formule; }
             }
             //Si on obtient une exception lors de la récup de la formule, on peut en déduire qu'il doit manquer un 
             //paramètre ou que celui ci n'est pas bien écrit.
             catch (Exception) { throw new Exception("La formule n'est pas bien définie"); }
 
             //Essai de récupéré les éléments de la Formule pour la correction
-            //On check sa présence si la valeur de Q_t est un Formule cela voudra dire que le parametre Formule existe
+            //On check sa présence si la valeur de C_t est un Formule cela voudra dire que le parametre Formule n'existe pas
             try {
                 // The empty-message exception signals that neither attribute exists and is
                 // translated in the catch. Having only FormuleCorrection, or both, sets Correction
                 // to Formule, the field the generator tests for the correction part.
-                if (!Regex.IsMatch(script, @"FormuleCorrection=""(.*?)""") && Q_t == QuestionType.Formule) throw new Exception("");
-                if (Regex.IsMatch(script, @"FormuleCorrection=""(.*?)""")) { F_c = Regex.Match(script, @"FormuleCorrection=""(.*?)""").Groups[1].Value; Q_t = QuestionType.Formule; }
+                if (!Regex.IsMatch(script, @"FormuleCorrection=""(.*?)""") && C_t == QuestionType.Formule) throw new Exception("");
+                if (Regex.IsMatch(script, @"FormuleCorrection=""(.*?)""")) { F_c = Regex.Match(script, @"FormuleCorrection=""(.*?)""").Groups[1].Value; C_t = QuestionType.Formule; }
             }
             //Si on obtient une exception lors de la récup de la formule correction, on peut en déduire qu'il doit manquer un 
             //paramètre ou que celui ci n'est pas bien écrit.
@@ -218,8 +216,8 @@ namespace CalculMental.Classe
             SN = new ScriptNode()
             {
                 Type = NodeType.Formule,
-                Correction = Q_t,
-                Question = C_t,
+                Correction = C_t,
+                Question = Q_t,
                 Formule = F_q,
                 FormuleCorrection = F_c,
                 ID = ID
@@ -246,19 +244,19 @@ namespace CalculMental.Classe
                 // matches inside "NomCorrection", so a tag with only NomCorrection takes
                 // NomCorrection's value as I_q.
                 if (!Regex.IsMatch(script, @"Nom=""(.*?)""")) {
-                    Q_t = QuestionType.Image;
+                    C_t = QuestionType.Image;
                 }
-                else { I_q = Regex.Match(script, @"Nom=""(.*?)""").Groups[1].Value; C_t = QuestionType.Image; }
+                else { I_q = Regex.Match(script, @"Nom=""(.*?)""").Groups[1].Value; Q_t = QuestionType.Image; }
             }
             //Si on obtient une exception lors de la récup de l'image, on peut en déduire qu'il doit manquer un 
             //paramètre ou que celui ci n'est pas bien écrit.
             catch (Exception) { throw new Exception("L'image demandé n'existe pas ou son nom est mal définie"); }
 
             //Essai de récupéré les éléments de la Image pour la correction
-            //On check sa présence si la valeur de Q_t est un Image cela voudra dire que le parametre Image existe
+            //On check sa présence si la valeur de C_t est un Image cela voudra dire que le parametre Nom n'existe pas
             try {
-                if (!Regex.IsMatch(script, @"NomCorrection=""(.*?)""") && Q_t == QuestionType.Image) throw new Exception("");
-                if (Regex.IsMatch(script, @"NomCorrection=""(.*?)""")) { I_c = Regex.Match(script, @"NomCorrection=""(.*?)""").Groups[1].Value; Q_t = QuestionType.Image; }
+                if (!Regex.IsMatch(script, @"NomCorrection=""(.*?)""") && C_t == QuestionType.Image) throw new Exception("");
+                if (Regex.IsMatch(script, @"NomCorrection=""(.*?)""")) { I_c = Regex.Match(script, @"NomCorrection=""(.*?)""").Groups[1].Value; C_t = QuestionType.Image; }
             }
             //Si on obtient une exception lors de la récup de l'image correction, on peut en déduire qu'il doit manquer un 
             //paramètre ou que celui ci n'est pas bien écrit.
@@ -267,8 +265,8 @@ namespace CalculMental.Classe
             SN = new ScriptNode()
             {
                 Type = NodeType.Image,
-                Correction = Q_t,
-                Question = C_t,
+                Correction = C_t,
+                Question = Q_t,
                 ImageName = I_q,
                 ImageCorrectionName = I_c,
                 ID = ID
@@ -292,19 +290,19 @@ namespace CalculMental.Classe
                 // The TexteQuestion and TexteCorrection attributes follow the same pairing rule as
                 // Formule and FormuleCorrection.
                 if (!Regex.IsMatch(script, @"TexteQuestion=""(.*?)""")) {
-                    Q_t= QuestionType.Texte;
+                    C_t= QuestionType.Texte;
                 }
-                else { T_q = Regex.Match(script, @"TexteQuestion=""(.*?)""").Groups[1].Value; C_t = QuestionType.Texte; }
+                else { T_q = Regex.Match(script, @"TexteQuestion=""(.*?)""").Groups[1].Value; Q_t = QuestionType.Texte; }
             }
             //Si on obtient une exception lors de la récup du texte, on peut en déduire qu'il doit manquer un 
             //paramètre ou que celui ci n'est pas bien écrit.
             catch (Exception) { throw new Exception("Le texte est mal définie"); }
 
             //Essai de récupéré les éléments du Texte pour la correction
-            //On check sa présence si la valeur de Q_t est un Texte cela voudra dire que le parametre Nom existe
+            //On check sa présence si la valeur de C_t est un Texte cela voudra dire que le parametre TexteQuestion n'existe pas
             try {
-                if (!Regex.IsMatch(script, @"TexteCorrection=""(.*?)""") && Q_t == QuestionType.Texte) throw new Exception("");
-                if (Regex.IsMatch(script, @"TexteCorrection=""(.*?)""")) { T_c = Regex.Match(script, @"TexteCorrection=""(.*?)""").Groups[1].Value; Q_t = QuestionType.Texte; }
+                if (!Regex.IsMatch(script, @"TexteCorrection=""(.*?)""") && C_t == QuestionType.Texte) throw new Exception("");
+                if (Regex.IsMatch(script, @"TexteCorrection=""(.*?)""")) { T_c = Regex.Match(script, @"TexteCorrection=""(.*?)""").Groups[1].Value; C_t = QuestionType.Texte; }
             }
             //Si on obtient une exception lors de la récup du texte correction, on peut en déduire qu'il doit manquer un 
             //paramètre ou que celui ci n'est pas bien écrit.
@@ -314,8 +312,8 @@ namespace CalculMental.Classe
             SN = new ScriptNode()
             {
                 Type = NodeType.Texte,
-                Correction = Q_t,
-                Question = C_t,
+                Correction = C_t,
+                Question = Q_t,
                 TexteQuestion = T_q,
                 TexteCorrection = T_c,
                 ID = ID
@@ -563,7 +561,7 @@ namespace CalculMental.Classe
                         // Jumps back to the While node. The stack entry holds "While" plus the
                         // node index, for example "While7" yields 7, and the -1 makes up for the
                         // loop's i++, so the condition is evaluated again at node 7.
-                        i = (int)Int64.Parse(endWhile.Substring(5)) - 1;
+                        i = int.Parse(endWhile.Substring(5)) - 1;
                         // cptWhile counts every backward jump in this call across all loops, not
                         // per loop. It resets only on the next CreateBaseContenue call.
                         cptWhile++;
@@ -581,7 +579,6 @@ namespace CalculMental.Classe
                 //Puisque les variables sont stocker dans un dictionnaire on boucle dessus pour remplacer par la valeur voulu
                 foreach (KeyValuePair<String,Object> entry in Variables)
                 {
-                    //VarName représente la forme de Regex pour rechercher la variable.
                     node.Nbr                   = Regex.Replace(node.Nbr                  , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
                     node.Temps                 = Regex.Replace(node.Temps                , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
                     node.Value                 = Regex.Replace(node.Value                , @"\b(" + entry.Key + ")" + @"\b", entry.Value.ToString());
@@ -769,7 +766,7 @@ namespace CalculMental.Classe
                     //Sinon on renvoie une exception
                     else
                     {
-                        String param = (String)sn.Param.Clone();
+                        String param = sn.Param;
                         String par;
                         ExpressionEvaluation.ExpressionEval EE = new ExpressionEvaluation.ExpressionEval();
                         // Every candidate is tried in random order, and the first one whose Param
@@ -911,9 +908,8 @@ namespace CalculMental.Classe
         //Fonction pour mélanger les tableaux list<T>
         private static void Shuffle<T>(IList<T> list)
         {
-            RNGCryptoServiceProvider provider = new RNGCryptoServiceProvider();
-            // The shuffle draws its indexes from this Random, seeded from the list's hash code, and
-            // the crypto provider created above is never read. Any list size is handled.
+            // The shuffle draws its indexes from this Random, seeded from the list's hash code. Any
+            // list size is handled.
             Random r = new Random(list.GetHashCode());
             int n = list.Count;
             while (n > 1)
@@ -960,8 +956,8 @@ namespace CalculMental.Classe
         public string Condition = "";
 
         /// <summary>
-        /// Strings are immutable, so the String.Clone calls return the same instances. Fields are
-        /// reassigned rather than mutated, so the copy stays independent anyway.
+        /// Strings are immutable and fields are reassigned rather than mutated, so the copy shares
+        /// the same strings and stays independent.
         /// </summary>
         public object Clone()
         {
@@ -969,22 +965,22 @@ namespace CalculMental.Classe
             {
                 Type = Type,
                 ID = ID,
-                Question            = this.Question,
+                Question            = Question,
                 Correction          = Correction,
-                Name                = (String)Name.Clone(),
-                VarType             = (String)VarType.Clone(),
-                Value               = (String)Value.Clone(),
-                Param               = (String)Param.Clone(),
-                Formule             = (String)Formule.Clone(),
-                FormuleCorrection   = (String)FormuleCorrection.Clone(),
-                ImageName           = (String)ImageName.Clone(),
-                ImageCorrectionName = (String)ImageCorrectionName.Clone(),
-                TexteQuestion       = (String)TexteQuestion.Clone(),
-                TexteCorrection     = (String)TexteCorrection.Clone(),
-                Texte               = (String)Texte.Clone(),
-                Nbr                 = (String)Nbr.Clone(),
-                Temps               = (String)Temps.Clone(),
-                Condition           = (String)Condition.Clone()
+                Name                = Name,
+                VarType             = VarType,
+                Value               = Value,
+                Param               = Param,
+                Formule             = Formule,
+                FormuleCorrection   = FormuleCorrection,
+                ImageName           = ImageName,
+                ImageCorrectionName = ImageCorrectionName,
+                TexteQuestion       = TexteQuestion,
+                TexteCorrection     = TexteCorrection,
+                Texte               = Texte,
+                Nbr                 = Nbr,
+                Temps               = Temps,
+                Condition           = Condition
             };
             return CNode;
         }
