@@ -116,11 +116,11 @@ namespace CalculMental.Classe
                 {
                     try
                     {
-                        string old = Path.Combine("Fichier Data/", CM_Selected.Nom);
+                        string nouveauChemin = Path.Combine("Fichier Data/", CM_Selected.Nom);
                         // The folder is moved from Name to the selected set's name, so later
                         // writes go to the folder named after the set.
-                        Directory.Move(path, old);
-                        path = old;
+                        Directory.Move(path, nouveauChemin);
+                        path = nouveauChemin;
                     }
                     catch
                     {
@@ -181,11 +181,11 @@ namespace CalculMental.Classe
                 {
                     try
                     {
-                        string old = Path.Combine(cm.Path_Base, cm.Nom);
-                        Directory.Move(cm.PathInfo, old);
+                        string nouveauChemin = Path.Combine(cm.Path_Base, cm.Nom);
+                        Directory.Move(cm.PathInfo, nouveauChemin);
                         // PathInfo is updated as soon as the move succeeds, so the writes below
                         // target the renamed folder.
-                        cm.PathInfo = old;
+                        cm.PathInfo = nouveauChemin;
                     }
                     catch
                     {
