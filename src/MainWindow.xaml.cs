@@ -77,7 +77,7 @@ namespace CalculMental
             Settings.Save();
         }
 
-        private void CheckUpadte()
+        private void CheckUpdate()
         {
             string url = "https://updates.example/Calcul_Mental/Note%20Mise%20A%20Jour.txt";
 
@@ -87,8 +87,8 @@ namespace CalculMental
             {
                 // The client, the stream and its reader are closed once the page is read.
                 using (client)
-                using (System.IO.Stream ststrems = client.OpenRead(url))
-                using (StreamReader reader = new StreamReader(ststrems))
+                using (System.IO.Stream stream = client.OpenRead(url))
+                using (StreamReader reader = new StreamReader(stream))
                     DlPage = reader.ReadToEnd();
                 
             }
@@ -218,7 +218,7 @@ namespace CalculMental
 
                 if(Settings.CheckForUpdate)
                 {
-                    CheckUpadte();
+                    CheckUpdate();
                 }
 
                 XML_Data.AppOpen = true;
@@ -251,28 +251,28 @@ namespace CalculMental
         private void AddTreeNode(string path, TreeViewItem parent)
         {
             //Get All SubDirectory
-            var folder = Directory.GetDirectories(path);
+            var folders = Directory.GetDirectories(path);
 
-            foreach (var folders in folder)
+            foreach (var folder in folders)
             {
                 // Each folder starts from these values, so one without TypeInfo.xml does not take
                 // those read for an earlier sibling.
                 FolderType parentType = FolderType.Folder;
                 bool open = false;
 
-                Console.WriteLine(folders);
+                Console.WriteLine(folder);
 
                 TVICalMen newone = new TVICalMen();
                 FolderType type;
 
-                if (File.Exists(Path.Combine(folders, "Config.xml")))
+                if (File.Exists(Path.Combine(folder, "Config.xml")))
                 {
                     //Directory Is A CalculMental
-                    LoadCM(folders, newone, out type);
+                    LoadCM(folder, newone, out type);
                 }
-                else if (File.Exists(Path.Combine(folders, "TypeInfo.xml")))
+                else if (File.Exists(Path.Combine(folder, "TypeInfo.xml")))
                 {
-                    XDocument doc = XDocument.Load(Path.Combine(folders, "TypeInfo.xml"));
+                    XDocument doc = XDocument.Load(Path.Combine(folder, "TypeInfo.xml"));
                     XElement info = doc.Element("Information");
 
                     type = (FolderType)int.Parse(info.Attribute("Type").Value);
@@ -297,13 +297,13 @@ namespace CalculMental
                 pan.Children.Add(img);
 
                 //For Changing The Text
-                TextBlock txt = new TextBlock() { Text = Path.GetFileName(folders) };
+                TextBlock txt = new TextBlock() { Text = Path.GetFileName(folder) };
                 pan.Children.Add(txt);
 
 
                 newone.Header = pan;
                 newone.ContextMenu = CreateContextMenu(type);
-                newone.PATH = folders;
+                newone.PATH = folder;
 
                 newone.Type = type;
                 newone.ParentType = parentType;
@@ -320,7 +320,7 @@ namespace CalculMental
                     case FolderType.CMError:
                         break;
                     default:
-                        AddTreeNode(folders, newone);
+                        AddTreeNode(folder, newone);
                         break;
                 }
 
@@ -372,7 +372,7 @@ namespace CalculMental
             menuNew = new MenuItem();
 
 
-            menuNew.Click += MenuRenamme_Click;
+            menuNew.Click += MenuRename_Click;
             menuNew.Header = "Renommer";
             menuNew.IsEnabled = !racine;
 
@@ -650,8 +650,8 @@ namespace CalculMental
 
         private void CM_Parametre_Click(object sender, RoutedEventArgs e)
         {
-            TVICalMen test = Test.SelectedItem as TVICalMen;
-            XML_Data.CM_Selected = test.CalculMental;
+            TVICalMen selection = Arbre.SelectedItem as TVICalMen;
+            XML_Data.CM_Selected = selection.CalculMental;
             
             Parametre_CM pCM = new Parametre_CM();
             // This window becomes the application's main window before Close, so closing here does
@@ -663,8 +663,8 @@ namespace CalculMental
 
         private void CM_Play_Click(object sender, RoutedEventArgs e)
         {
-            TVICalMen test = Test.SelectedItem as TVICalMen;
-            XML_Data.CM_Selected = test.CalculMental;
+            TVICalMen selection = Arbre.SelectedItem as TVICalMen;
+            XML_Data.CM_Selected = selection.CalculMental;
 
             Diaporama diaporama = new Diaporama();
 
@@ -708,8 +708,8 @@ namespace CalculMental
 
         private void Arborescence_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if(Test.SelectedItem is TVICalMen)
-                ReloadInfo(Test.SelectedItem as TVICalMen);
+            if(Arbre.SelectedItem is TVICalMen)
+                ReloadInfo(Arbre.SelectedItem as TVICalMen);
         }
 
         /// <summary>
@@ -749,18 +749,18 @@ namespace CalculMental
                 type = Selected.Type;
 
             // The names of the folder's sub-folders are refused, so nothing is overwritten.
-            Ajout_Node thisWD = new Ajout_Node() { base_Type = type, nameUsed = Directory.GetDirectories(Selected.PATH).Select(Path.GetFileName).ToList() };
+            Ajout_Node fenetreAjout = new Ajout_Node() { base_Type = type, nameUsed = Directory.GetDirectories(Selected.PATH).Select(Path.GetFileName).ToList() };
 
-            thisWD.InitFolderType();
+            fenetreAjout.InitFolderType();
 
-            thisWD.ShowDialog();
+            fenetreAjout.ShowDialog();
 
-            if(thisWD.mbr == System.Windows.MessageBoxResult.OK)
+            if(fenetreAjout.mbr == System.Windows.MessageBoxResult.OK)
             {
                 //Get Path
                 string path = Selected.PATH;
 
-                XML_Data.CreateNewTVI(thisWD.CM_Name.Text, path, thisWD.type, type, false);
+                XML_Data.CreateNewTVI(fenetreAjout.CM_Name.Text, path, fenetreAjout.type, type, false);
 
 
                 // Clearing and rebuilding the children from disk is how the tree is brought up to
@@ -775,7 +775,7 @@ namespace CalculMental
 
         }
 
-        private void MenuRenamme_Click(object sender, RoutedEventArgs e)
+        private void MenuRename_Click(object sender, RoutedEventArgs e)
         {
             StackPanel p = Selected.Header as StackPanel;
 
@@ -921,26 +921,26 @@ namespace CalculMental
 
             Console.WriteLine(Selected.PATH);
             
-            string Path1 = rgx.Replace(Selected.PATH, "");
+            string basePath = rgx.Replace(Selected.PATH, "");
 
-            Console.WriteLine(Path1);
+            Console.WriteLine(basePath);
 
-            string Name1 = rgx.Replace(Selected.Nom(), "");
+            string baseName = rgx.Replace(Selected.Nom(), "");
             TVICalMen parent = Selected.Parent as TVICalMen;
 
             int i = 1;
 
-            while (Directory.Exists(Path1 + " (" + i.ToString() + ")"))
+            while (Directory.Exists(basePath + " (" + i.ToString() + ")"))
                 i++;
 
             // The node's folder is copied with all its files under the first free number. A set's
             // copy takes the new folder's name as its Nom; a broken set is copied as it is.
-            string newPath = Path1 + " (" + i.ToString() + ")";
+            string newPath = basePath + " (" + i.ToString() + ")";
             CopyDirectory(Selected.PATH, newPath);
             if (Selected.Type == FolderType.CM || Selected.Type == FolderType.CMCorrection)
             {
                 XDocument config = XDocument.Load(Path.Combine(newPath, "Config.xml"));
-                config.Element("DATA").Element("Nom").Attribute("Value").Value = Name1 + " (" + i.ToString() + ")";
+                config.Element("DATA").Element("Nom").Attribute("Value").Value = baseName + " (" + i.ToString() + ")";
                 config.Save(Path.Combine(newPath, "Config.xml"));
             }
             

@@ -45,7 +45,7 @@ namespace CalculMental
             Settings.Save();
         }
 
-        private void CheckUpadte()
+        private void CheckUpdate()
         {
             string RawLatestVersion = @"https://updates.example/Calcul_Mental/master/Note%20Mise%20A%20Jour.txt";
             string download = @"https://updates.example/Calcul_Mental/archive/master.zip";
@@ -156,7 +156,7 @@ namespace CalculMental
             if (Settings.FirstOpen)
                 FirstOpen();
             if (Settings.CheckForUpdate)
-                CheckUpadte();
+                CheckUpdate();
         }
 
         private void RecreateCMList()
@@ -165,15 +165,15 @@ namespace CalculMental
             List_CalculMental.Children.Clear();
             // Counts cards in the order of XML_Data.CMData; every button of a card carries this
             // index so LoadCM gets the matching set.
-            int autre = 0; 
+            int index = 0; 
 
 
             foreach (Classe.CM item in XML_Data.CMData)
             {
 
-                GroupBox test = new GroupBox();
-                test.Background = new SolidColorBrush(Colors.AliceBlue);
-                test.BorderBrush = new SolidColorBrush(Color.FromRgb(204, 204, 204));
+                GroupBox carte = new GroupBox();
+                carte.Background = new SolidColorBrush(Colors.AliceBlue);
+                carte.BorderBrush = new SolidColorBrush(Color.FromRgb(204, 204, 204));
 
                 Grid grid = new Grid();
 
@@ -237,14 +237,14 @@ namespace CalculMental
                 button.RowDefinitions.Add(new RowDefinition());
                 button.RowDefinitions.Add(new RowDefinition());
 
-                IDButton parametre = new IDButton() { Margin = new Thickness(1),  ID = autre};
+                IDButton parametre = new IDButton() { Margin = new Thickness(1),  ID = index};
                 parametre.Click += new RoutedEventHandler(CM_Parametre_Click);
                 Image imgP = new Image() { Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/Images/Icone-06.png")), Width = 30, Height = 15 };
                 parametre.Content = imgP;
                 parametre.SetValue(Grid.RowProperty, 0);
                 button.Children.Add(parametre);
 
-                IDButton play = new IDButton() { Margin = new Thickness(1), ID = autre };
+                IDButton play = new IDButton() { Margin = new Thickness(1), ID = index };
                 play.Click += new RoutedEventHandler(CM_Play_Click);
                 Image imgl = new Image() { Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/Images/Icone-05.png")), Width = 30, Height = 15 };
                 play.Content = imgl;
@@ -252,7 +252,7 @@ namespace CalculMental
                 button.Children.Add(play);
 
 
-                IDButton preview = new IDButton() { Margin = new Thickness(1), ID = autre };
+                IDButton preview = new IDButton() { Margin = new Thickness(1), ID = index };
                 preview.Click += new RoutedEventHandler(CM_Preview_Click);
                 Image imgaP = new Image() { Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/Images/Icone-04.png")), Width = 30, Height = 15 };
                 preview.Content = imgaP;
@@ -264,9 +264,9 @@ namespace CalculMental
 
 
 
-                test.Content = grid;
-                List_CalculMental.Children.Add(test);
-                autre++;
+                carte.Content = grid;
+                List_CalculMental.Children.Add(carte);
+                index++;
             }
 
         }
