@@ -37,7 +37,7 @@ namespace CalculMental.Fenetre
         /// put into controls are not taken as user edits. LoadData clears it first and sets it only
         /// at the end.
         /// </summary>
-        private bool updatingUIElement = false;
+        private bool chargementTermine = false;
         List<string> oper = new List<string>
         {
             "+","-","*","/","sqrt","cos","sin","tan","exp"
@@ -138,12 +138,12 @@ namespace CalculMental.Fenetre
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             this.formulaParser = new TexFormulaParser();
-            // Set while updatingUIElement is still false, so this default is not converted to
+            // Set while chargementTermine is still false, so this default is not converted to
             // LaTeX here.
             FormuleSimple.Text = "1/4+3";
             CreateListSprite();
             Question_Name.Text = contenue.Description;
-            updatingUIElement = false;
+            chargementTermine = false;
             Question_sujet.Items.Clear();
             for (int i = 0; i < XML_Data.CM_Selected.Sujet; i++)
             {
@@ -190,7 +190,7 @@ namespace CalculMental.Fenetre
         /// </summary>
         private void LoadData()
         {
-            updatingUIElement = false;
+            chargementTermine = false;
             Base_Contenue rt;
             if (!selected_Correction)
                 rt = contenue.Content[selected_sujet];
@@ -222,7 +222,7 @@ namespace CalculMental.Fenetre
                 Question_Texte.Text = T.Texte;
             }
             else { Question_TypeQuestion.SelectedIndex = 2; Console.WriteLine("Script Question"); }
-            updatingUIElement = true;
+            chargementTermine = true;
         }
 
         private void ButtonObj_Click(object sender, RoutedEventArgs e)
@@ -257,7 +257,7 @@ namespace CalculMental.Fenetre
         /// </summary>
         private void FormuleSimple_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (!updatingUIElement)
+            if (!chargementTermine)
                 return;
             TextBox tmp = sender as TextBox;
             string input = tmp.Text;
@@ -473,7 +473,7 @@ namespace CalculMental.Fenetre
         /// </summary>
         private void Question_sujet_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!updatingUIElement)
+            if (!chargementTermine)
                 return;
             SaveData(selected_sujet);
             selected_sujet = Question_sujet.SelectedIndex;
@@ -554,7 +554,7 @@ namespace CalculMental.Fenetre
 
         private void Question_ListeImage_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!updatingUIElement)
+            if (!chargementTermine)
                 return;
             AfficherImage();
         }
@@ -581,7 +581,7 @@ namespace CalculMental.Fenetre
         /// </summary>
         private void Question_Correction_Checked(object sender, RoutedEventArgs e)
         {
-            if (!updatingUIElement)
+            if (!chargementTermine)
                 return;
             // Must run before selected_Correction changes, or the edits would be stored in the
             // wrong set.

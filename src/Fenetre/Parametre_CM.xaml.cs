@@ -28,11 +28,11 @@ namespace CalculMental.Fenetre
         /// Acts as a "handlers may react" flag: false suppresses reactions while LoadData fills the
         /// controls.
         /// </summary>
-        bool updatingUIElement = true;
+        bool chargementTermine = true;
 
         public Parametre_CM()
         {
-            updatingUIElement = false;
+            chargementTermine = false;
             InitializeComponent();
         }
 
@@ -46,7 +46,7 @@ namespace CalculMental.Fenetre
             // Setting the controls below raises their change events; keeping the flag false stops
             // NombreSujet_CM_ValueChanged from padding questions and stops textEditor_TextChanged
             // from checking the script.
-            updatingUIElement = false;
+            chargementTermine = false;
             CM_Selected = XML_Data.CM_Selected;
 
 
@@ -70,7 +70,7 @@ namespace CalculMental.Fenetre
 
             // The flag is turned on only after all controls hold loaded values, then the script is
             // checked once explicitly.
-            updatingUIElement = true;
+            chargementTermine = true;
 
             CheckScript();
         }
@@ -337,7 +337,7 @@ namespace CalculMental.Fenetre
         /// </summary>
         private void NombreSujet_CM_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (!updatingUIElement)
+            if (!chargementTermine)
                 return;
             CM_Selected.Sujet = NombreSujet_CM.Value ?? CM_Selected.Sujet;
 
@@ -373,7 +373,7 @@ namespace CalculMental.Fenetre
 
         private void textEditor_TextChanged(object sender, EventArgs e)
         {
-            if (!updatingUIElement)
+            if (!chargementTermine)
                 return;
 
             CheckScript();
@@ -405,7 +405,7 @@ namespace CalculMental.Fenetre
             }
         }
 
-        private void ScritHelp_Click(object sender, RoutedEventArgs e)
+        private void ScriptHelp_Click(object sender, RoutedEventArgs e)
         {
             script_Help = new Script_Help();
             script_Help.Show();
