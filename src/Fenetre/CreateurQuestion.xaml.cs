@@ -99,12 +99,12 @@ namespace CalculMental.Fenetre
 
                         var svgConverter = new SVGConverter();
                         string svgText = svgConverter.ConvertGeometry(geom);
-                        string svgFilename = this.AddSVGHeader(svgText);
+                        string svgDocument = this.AddSVGHeader(svgText);
 
                         // write out .svg file to filesystem
                         using (var writer = new StreamWriter(stream))
                         {
-                            writer.WriteLine(svgFilename);
+                            writer.WriteLine(svgDocument);
                         }
                         break;
 
@@ -342,7 +342,7 @@ namespace CalculMental.Fenetre
                     if (oper.Contains($"{input[i]}{input[i + 1]}{input[i + 2]}{input[i + 3]}"))
                         i += 4;
                 }
-                for (i = i; i < input.Length; i++)
+                for (; i < input.Length; i++)
                 {
                     if (input[i] == '(' && do_a_parenthese_precedent)
                     {
@@ -414,7 +414,7 @@ namespace CalculMental.Fenetre
                     if (oper.Contains($"{input[i]}{input[i + 1]}{input[i + 2]}{input[i + 3]}"))
                         i += 4;
                 }
-                for (i = i; i < input.Length; i++)
+                for (; i < input.Length; i++)
                 {
                     if (input[i] == '(' && do_a_parenthese_precedent)
                     {
@@ -569,9 +569,9 @@ namespace CalculMental.Fenetre
             Question_Preview_Image.Source = null;
             if (Question_ListeImage.SelectedItem == null)
                 return;
-            string old_name = (Question_ListeImage.SelectedItem as ListViewItem).Content.ToString();
+            string nom_image = (Question_ListeImage.SelectedItem as ListViewItem).Content.ToString();
             string Base_Path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            string Path_Img = $@"{Base_Path}\{Cm_Selected.Path_Base}\{Cm_Selected.Nom}\Image\{old_name}";
+            string Path_Img = $@"{Base_Path}\{Cm_Selected.Path_Base}\{Cm_Selected.Nom}\Image\{nom_image}";
             Question_Preview_Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Path_Img));
         }
 
