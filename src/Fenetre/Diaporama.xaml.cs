@@ -50,7 +50,7 @@ namespace CalculMental.Fenetre
             cm = XML_Data.CM_Selected;
             CreateSousTitre();
             Diapo_End.Text = cm.MessageFin;
-            FormattedText Pre_End = CreateFormatedText(cm.MessageFin, 20);
+            FormattedText Pre_End = CreateFormattedText(cm.MessageFin, 20);
             // The end message is measured once at 20 pt, and the font is scaled so its width fills
             // the screen less 20 px. For example, a 400 px measurement on a 1920 px screen gives
             // 20 × 1900 / 400 = 95. It is clamped to between 20 and 300, as the subtitle, so an
@@ -58,9 +58,9 @@ namespace CalculMental.Fenetre
             int EndDiapo_FontSize = Math.Max(Math.Min((int)(20 * (SWidth - 20) / (Pre_End.Width - Pre_End.OverhangLeading)), 300), 20);
             Diapo_End.FontSize = EndDiapo_FontSize;
 
-            // IsScripted is a nullable flag, cast here. A scripted CM builds its questions through
-            // ScriptParser instead of reading cm.Questions.
-            if (!(bool)cm.IsScripted)
+            // A scripted CM builds its questions through ScriptParser instead of reading
+            // cm.Questions.
+            if (!cm.IsScripted)
             {
                 CreateDiapo(cm.Questions);
             }
@@ -76,9 +76,9 @@ namespace CalculMental.Fenetre
             return points * (96.0 / 72.0);
         }
 
-        public static double PixelsToPoints(double points)
+        public static double PixelsToPoints(double pixels)
         {
-            return points * (72.0 / 96.0);
+            return pixels * (72.0 / 96.0);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace CalculMental.Fenetre
         /// <param name="text"></param>
         /// <param name="Size"></param>
         /// <returns></returns>
-        public FormattedText CreateFormatedText(string text, int Size)
+        public FormattedText CreateFormattedText(string text, int Size)
         {
             Typeface font = new Typeface("Segoe UI");
             FormattedText PreTexte = new FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, font, Size, new SolidColorBrush(Colors.Black)) { TextAlignment = TextAlignment.Center };
@@ -128,7 +128,7 @@ namespace CalculMental.Fenetre
             }
             else
             {
-                FormattedText PreSousTitre = CreateFormatedText(cm.SousTitre, DefaultSousTitre_FontSize);
+                FormattedText PreSousTitre = CreateFormattedText(cm.SousTitre, DefaultSousTitre_FontSize);
                 double Scale = Math.Min(w / (PreSousTitre.Width - PreSousTitre.OverhangLeading), (SHeight / 3) / PreSousTitre.Height);
                 // The plain-text subtitle is clamped to between 20 and 300, scaled from a 50 pt
                 // measurement.
@@ -235,7 +235,7 @@ namespace CalculMental.Fenetre
                 int Color_ID = (sujet - Decalage) % 2;//Bleu clair/Bleu foncé en alternance
 
                 //Diapo de base
-                Grid Diapo = new Grid() { Visibility = Visibility.Hidden, Background = new SolidColorBrush(Backgrounds[(int)Color_ID]) };
+                Grid Diapo = new Grid() { Visibility = Visibility.Hidden, Background = new SolidColorBrush(Backgrounds[Color_ID]) };
 
                 //mise en place des lignes de la grille
                 Diapo.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto }); // L'entête du sujet ABC
@@ -267,12 +267,12 @@ namespace CalculMental.Fenetre
                     if (Questions[j].Content[sujet] is FormuleFixe)
                     {
                         FormuleFixe fix = Questions[j].Content[sujet] as FormuleFixe;
-                        FormattedText Test_Normal_Size = CreateFormatedText(fix.Texte_Question, Question_FontSize);
+                        FormattedText Test_Normal_Size = CreateFormattedText(fix.Texte_Question, Question_FontSize);
                         // The question text is only ever shrunk to fit the cell width, never
                         // enlarged, because the factor is capped at 1. It is then measured again
                         // at that size so the formula gets the remaining height.
                         int Test_Question_Size = (int)(Question_FontSize * Math.Min((Width / (Test_Normal_Size.Width - Test_Normal_Size.OverhangLeading)), 1));
-                        Test_Normal_Size = CreateFormatedText(fix.Texte_Question, Test_Question_Size);
+                        Test_Normal_Size = CreateFormattedText(fix.Texte_Question, Test_Question_Size);
                         WpfMath.TexFormula formula = ParseFormula(fix.Latex_Content);
 
                         WpfMath.TexRenderer renderer =
@@ -298,7 +298,7 @@ namespace CalculMental.Fenetre
                     else if (Questions[j].Content[sujet] is ImageFixe)
                     {
                         ImageFixe fix = Questions[j].Content[sujet] as ImageFixe;
-                        FormattedText Test_Normal_Size = CreateFormatedText(fix.Texte_Question, Question_FontSize);
+                        FormattedText Test_Normal_Size = CreateFormattedText(fix.Texte_Question, Question_FontSize);
                         int Test_Question_Size = (int)(Question_FontSize * Math.Min((Width / (Test_Normal_Size.Width - Test_Normal_Size.OverhangLeading)), 1));
 
                         //Texte de la question
@@ -319,10 +319,10 @@ namespace CalculMental.Fenetre
                     else if (Questions[j].Content[sujet] is TexteFixe)
                     {
                         TexteFixe fix = Questions[j].Content[sujet] as TexteFixe;
-                        FormattedText Test_Normal_Size = CreateFormatedText(fix.Texte_Question, Question_FontSize);
+                        FormattedText Test_Normal_Size = CreateFormattedText(fix.Texte_Question, Question_FontSize);
                         int Test_Question_Size = (int)(Question_FontSize * Math.Min((Width / (Test_Normal_Size.Width - Test_Normal_Size.OverhangLeading)), 1));
-                        Test_Normal_Size = CreateFormatedText(fix.Texte_Question, Test_Question_Size);
-                        FormattedText Test_Normal_Size_2 = CreateFormatedText(fix.Texte, Question_FontSize);
+                        Test_Normal_Size = CreateFormattedText(fix.Texte_Question, Test_Question_Size);
+                        FormattedText Test_Normal_Size_2 = CreateFormattedText(fix.Texte, Question_FontSize);
                         // The fixed text is scaled both up and down, bounded by the cell width and
                         // the height left under the question. It is clamped to between 1 and 300.
                         double Scale = Math.Min((Width / Test_Normal_Size_2.Width), (MaxHeight - Test_Normal_Size.Height) / Test_Normal_Size_2.Height);
@@ -363,7 +363,7 @@ namespace CalculMental.Fenetre
             int nbr_Question_par_pages = 5;
             // Correction questions are laid out in blocks of 5. Rows are one auto title row, one
             // subject-letter row, and up to 5 question rows.
-            int nb_Colum_Texte_Presentation = Math.Min(Questions.Count, nbr_Question_par_pages) + 2;
+            int nb_Ligne = Math.Min(Questions.Count, nbr_Question_par_pages) + 2;
             // Each block takes Sujet + 2 columns: a "Qn" label column, one column per subject, and
             // an auto spacer. For example, 12 questions with 2 subjects give ceil(12/5) = 3 blocks
             // of 4 columns, so 12 columns.
@@ -371,8 +371,8 @@ namespace CalculMental.Fenetre
 
             // This is the height available to each question row after the subject-letter row (50
             // pt, times 1.5) and a 20 px margin.
-            double noir = (SHeight - PointsToPixels(Sujet_FontSize) * 1.5 - 20) / (nb_Colum_Texte_Presentation - 2);
-            double teste = SWidth / (nb_Col - 1);
+            double hauteurQuestion = (SHeight - PointsToPixels(Sujet_FontSize) * 1.5 - 20) / (nb_Ligne - 2);
+            double largeurColonne = SWidth / (nb_Col - 1);
             //Création des colonnes
             for (int colum = 0; colum < nb_Col; colum++)
             {
@@ -384,7 +384,7 @@ namespace CalculMental.Fenetre
                     Diapo_Correction.ColumnDefinitions.Add(new ColumnDefinition());
             }
             //Création des lignes
-            for (int row = 0; row < nb_Colum_Texte_Presentation; row++)
+            for (int row = 0; row < nb_Ligne; row++)
             {
                 Diapo_Correction.RowDefinitions.Add(new RowDefinition());
             }
@@ -416,8 +416,8 @@ namespace CalculMental.Fenetre
             {
                 // Question q goes to block q / 5 and row q % 5 + 2. For example, Q7 (index 6)
                 // lands in block 1, row 3, label column (Sujet + 2) × 1.
-                int p = (((question) / (nb_Colum_Texte_Presentation - 2)) * (cm.Sujet+2));
-                int target_row = (question % (nb_Colum_Texte_Presentation - 2)) + 2; //+2 du a la premiere ligne de presentation des sujets
+                int p = (((question) / (nb_Ligne - 2)) * (cm.Sujet+2));
+                int target_row = (question % (nb_Ligne - 2)) + 2; //+2 du a la premiere ligne de presentation des sujets
                 //Gestion du nom de question
                 TextBlock Question = new TextBlock() { Text = "Q" + (question + 1), FontSize= Sujet_FontSize, VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Left };
                 Question.SetValue(Grid.RowProperty, target_row);
@@ -441,7 +441,7 @@ namespace CalculMental.Fenetre
                         formula?.GetRenderer(WpfMath.TexStyle.Display, Question_FontSize, "Arial");
 
                         // A formula that does not parse keeps size 20.
-                        double Scale = renderer == null ? 1 : Math.Min(teste / renderer.RenderSize.Width, (noir - 14) / renderer.RenderSize.Height);
+                        double Scale = renderer == null ? 1 : Math.Min(largeurColonne / renderer.RenderSize.Width, (hauteurQuestion - 14) / renderer.RenderSize.Height);
                         int FormulaFont_Size = (int)(Question_FontSize * Scale);
                         WpfMath.Controls.FormulaControl Latex_Formula = new WpfMath.Controls.FormulaControl() { Formula = fix.Latex_Content, Scale = FormulaFont_Size, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, SnapsToDevicePixels = true };
                         Latex_Formula.SetValue(Grid.RowProperty, target_row);
@@ -462,9 +462,9 @@ namespace CalculMental.Fenetre
                     else if (Questions[question].Corrections[sujet-1] is TexteFixe)
                     {
                         TexteFixe fix = Questions[question].Corrections[sujet-1] as TexteFixe;
-                        FormattedText Pre_Texte = CreateFormatedText(fix.Texte, 20);
-                        double Scale = Math.Min((teste / Pre_Texte.Width), (noir - 14) / Pre_Texte.Height);
-                        int TextFix_Size = Math.Max((int)(20 * Scale), 1);
+                        FormattedText Pre_Texte = CreateFormattedText(fix.Texte, Question_FontSize);
+                        double Scale = Math.Min((largeurColonne / Pre_Texte.Width), (hauteurQuestion - 14) / Pre_Texte.Height);
+                        int TextFix_Size = Math.Max((int)(Question_FontSize * Scale), 1);
 
                         TextBlock TxtBlc_Fix = new TextBlock() { Text = fix.Texte, TextAlignment = TextAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 5, 0, 10), FontSize = TextFix_Size };
                         TxtBlc_Fix.SetValue(Grid.RowProperty, target_row);
@@ -644,7 +644,7 @@ namespace CalculMental.Fenetre
             {
                 // Math.Max guards against a zero duration, and the ratio is capped at 1. For
                 // example, 3.5 s into a 10 s question gives 0.35.
-                double percentage = Math.Min((double)secondtickCount / Math.Max(Timer[QuestionActuel + 3], 1), 1);
+                double percentage = Math.Min(secondtickCount / Math.Max(Timer[QuestionActuel + 3], 1), 1);
                 Brush Color = new SolidColorBrush(MakeColor(percentage));
 
                 //Indicateur de temps (barre)
@@ -797,8 +797,7 @@ namespace CalculMental.Fenetre
 
 		private Color MakeColor(double value)
 		{
-			// This maps 0 to 1 onto 0 to 510, two 255 steps. Note that Color.FromRgb gets
-			// greenValue as red and redValue as green. So 0 gives pure green (0,255,0), the
+			// This maps 0 to 1 onto 0 to 510, two 255 steps. So 0 gives pure green (0,255,0), the
 			// midpoint gives (255,255,0), and 1 gives pure red (255,0,0).
 			value = Math.Min(Math.Max(0, value), 1) * 510;
 
@@ -806,20 +805,20 @@ namespace CalculMental.Fenetre
 			int greenValue;
 			if (value < 255)
 			{
-				redValue = 255;
+				greenValue = 255;
 				// The square root makes red rise fast at first: 16 × sqrt(254) ≈ 255 near the
 				// midpoint.
-				greenValue = (int)(Math.Sqrt(value) * 16);
+				redValue = (int)(Math.Sqrt(value) * 16);
 			}
 			else
 			{
-				greenValue = 255;
+				redValue = 255;
 				value = value - 255;
 				// The quadratic makes green fall slowly at first. At the end, 255 - 255² / 255 =
 				// 0.
-				redValue = (int)(255 - ((value * value) / 255));
+				greenValue = (int)(255 - ((value * value) / 255));
 			}
-			return Color.FromRgb((byte)greenValue, (byte)redValue, 0);
+			return Color.FromRgb((byte)redValue, (byte)greenValue, 0);
 		}
 	}
 }
